@@ -1,0 +1,5 @@
+record LicenseDetails(
+    bool                   IsActive,
+    DateOnly?              ExpiryDate,
+    int?                   SeatCount,
+    string?                Edition);
