@@ -1,9 +1,9 @@
 internal static class KeyMaterialLoader
 {
-	private const string KeyText = "KEY_CIPHER_KEY_PLACEHOLDER";
-	private const string XmlKeyBase64 = "XML_CIPHER_KEY_BASE64_PLACEHOLDER";
-	private const string IvText = "KEY_CIPHER_IV_PLACEHOLDER";
-	private const string XmlIvBase64 = "XML_CIPHER_IV_BASE64_PLACEHOLDER";
+	private const string KeyText = "oos4CivITaXhHxQOuh5WPUpo";
+	private const string XmlKeyBase64 = "jm+Q62MHF8RhxsVlly2AgswGoNjJATAjx9AkJd0O00s=";
+	private const string IvText = "gsKq0ADc";
+	private const string XmlIvBase64 = "uLomTEr0g6PutdCreUcSEQ==";
 
 	internal static void InitializeKey()
 	{

@@ -40,7 +40,7 @@ internal partial class XmlFileKeyRepository : IXmlRepository
             throw new ArgumentNullException(nameof(element));
         }
 
-        if (string.IsNullOrEmpty(name) || !name.All(c => char.IsLetterOrDigit(c) || c == '_'))
+        if (string.IsNullOrEmpty(name) || !name.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '-'))
         {
             throw new InvalidOperationException("Key " + name + " contains invalid chars");
         }

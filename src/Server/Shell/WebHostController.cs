@@ -17,7 +17,6 @@ using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.SystemInformation;
-using Oblatix.ManicTime.Shared.Text;
 using Microsoft.Extensions.DependencyInjection;
 
 public class WebHostController
@@ -119,7 +118,7 @@ public class WebHostController
 		{
 			#region Console messages
 
-			Console.WriteLine($"ManicTime Server {SystemInfo.Current.ApplicationVersionString} started.");
+			ConsoleWriter.Info($"ManicTime Server {SystemInfo.Current.ApplicationVersionString} started.");
 
 			#endregion
 
@@ -131,6 +130,7 @@ public class WebHostController
 			#endregion
 
 			_serviceProvider = AutofacConfiguratorFactory.Create(_appSettings, startupArguments, _runtimeContext).Configure();
+			_startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
 			_webHost = _serviceProvider.GetRequiredService<IWebHost>();
 			_webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);
 
@@ -158,7 +158,7 @@ public class WebHostController
 	{
 		if (!Directory.Exists(path))
 		{
-			Console.WriteLine("Creating directory: {0}", path);
+			ConsoleWriter.Info($"Creating directory: {path}");
 			Directory.CreateDirectory(path);
 		}
 	}

@@ -23,7 +23,7 @@ public class WebHostService : ServiceBase
 		{
 			try
 			{
-				_webHostController.Start(_cancellationTokenSource.Token);
+				_webHostController.Initialize<Startup>(ServerStartupArguments.Parse(args), [], start: true);
 			}
 			catch (Exception ex)
 			{

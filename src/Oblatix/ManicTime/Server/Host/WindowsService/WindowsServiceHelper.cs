@@ -1,0 +1,16 @@
+namespace Oblatix.ManicTime.Server.Host.WindowsService;
+
+using Oblatix.ManicTime.Shared.AppSettings;
+
+/// <summary>
+/// What the server needs to run as a Windows service.
+/// </summary>
+public static class WindowsServiceHelper
+{
+	public static string ServiceName { get; private set; } = "ManicTimeServer";
+
+	public static void Initialize(GlobalAppSettings appSettings)
+	{
+		ServiceName = appSettings.GetSnapshot().Get<string>("windowsServiceName") ?? ServiceName;
+	}
+}

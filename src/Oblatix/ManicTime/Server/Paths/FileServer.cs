@@ -1,0 +1,25 @@
+namespace Oblatix.ManicTime.Server.Paths;
+
+using Microsoft.Extensions.FileProviders;
+using Oblatix.ManicTime.Shared.AppSettings;
+
+/// <summary>
+/// Serves the static files of the folder that the settings name ("webRootDir"; by default "wwwroot" beside the settings file), where it exists.
+/// </summary>
+public static class FileServer
+{
+	public static string RootDir { get; private set; }
+
+	public static void Initialize(GlobalAppSettings appSettings)
+	{
+		var settings = appSettings.GetSnapshot();
+		RootDir = Path.GetFullPath(Path.Combine(settings.Directory, settings.Get<string>("webRootDir") ?? "wwwroot"));
+	}
+
+	public static IApplicationBuilder UseServerFiles(this IApplicationBuilder app)
+	{
+		return Directory.Exists(RootDir)
+			? app.UseFileServer(new FileServerOptions { FileProvider = new PhysicalFileProvider(RootDir) })
+			: app;
+	}
+}

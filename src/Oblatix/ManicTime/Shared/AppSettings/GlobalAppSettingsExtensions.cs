@@ -1,0 +1,34 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public static class GlobalAppSettingsExtensions
+{
+	public static string DataDir(this IGlobalAppSettingsSnapshot settings)
+	{
+		return Path.GetFullPath(Path.Combine(settings.Directory, settings.Get<string>("dataDir") ?? "Data"));
+	}
+
+	public static string LogsDir(this IGlobalAppSettingsSnapshot settings)
+	{
+		return Path.GetFullPath(Path.Combine(settings.Directory, settings.Get<string>("logsDir") ?? "Logs"));
+	}
+
+	public static string Url(this IGlobalAppSettingsSnapshot settings)
+	{
+		return settings.Get<string>("url") ?? "http://localhost:8080";
+	}
+
+	public static DateTime? MinActivityDate(this IGlobalAppSettingsSnapshot settings)
+	{
+		return settings.Get<DateTime?>("minActivityDate");
+	}
+
+	public static string AuthenticationType(this IGlobalAppSettingsSnapshot settings)
+	{
+		return settings.Get<string>("authenticationType") ?? "ManicTime";
+	}
+
+	public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot settings)
+	{
+		return settings.Get<bool>("multitenancy.enabled");
+	}
+}

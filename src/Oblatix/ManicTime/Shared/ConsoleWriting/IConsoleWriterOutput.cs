@@ -1,0 +1,18 @@
+namespace Oblatix.ManicTime.Shared.ConsoleWriting;
+
+public interface IConsoleWriterOutput
+{
+	void Write(ConsoleWriterEntryType entryType, string entry, ConsoleLineEnding lineEnding);
+}
+
+public enum ConsoleWriterEntryType
+{
+	Info,
+	Error
+}
+
+public enum ConsoleLineEnding
+{
+	Yes,
+	No
+}

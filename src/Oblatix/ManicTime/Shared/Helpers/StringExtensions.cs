@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Shared.Helpers;
+
+public static class StringExtensions
+{
+	public static bool EqualsIgnoringCase(this string value, string other)
+	{
+		return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+	}
+}

@@ -1,0 +1,51 @@
+namespace Server.Shell;
+
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.ActiveDirectory;
+using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Web;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Storage;
+
+public static class AutofacConfiguratorFactory
+{
+	public static AutofacConfigurator Create(GlobalAppSettings appSettings, ServerStartupArguments startupArguments, ServerRuntimeContext runtimeContext)
+	{
+		return new AutofacConfigurator(appSettings, startupArguments, runtimeContext);
+	}
+}
+
+/// <summary>
+/// Builds the container of the server's own classes.
+/// </summary>
+public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArguments startupArguments, ServerRuntimeContext runtimeContext)
+{
+	public IServiceProvider Configure()
+	{
+		var builder = new ContainerBuilder();
+		builder.Populate(new ServiceCollection().AddLogging());
+
+		builder.RegisterInstance(appSettings);
+		builder.RegisterInstance(startupArguments);
+		builder.RegisterInstance(runtimeContext);
+		builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
+
+		builder.RegisterType<WebHost>().As<IWebHost>().SingleInstance();
+		builder.RegisterType<StartupServiceController>().SingleInstance();
+		builder.RegisterType<SqliteRecordStore>().SingleInstance();
+		builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
+		builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
+
+		builder.RegisterModule<ManicTimeAuthenticationModule>();
+		builder.RegisterActiveDirectory();
+
+		IContainer container = null;
+		builder.Register(_ => container).As<IContainer>().ExternallyOwned();
+		container = builder.Build();
+		return new AutofacServiceProvider(container);
+	}
+}

@@ -1,0 +1,19 @@
+namespace Server.Shell;
+
+/// <summary>
+/// What the start reads from its command line: <c>--json</c> (console lines as JSON objects) and <c>--settings &lt;file&gt;</c>.
+/// </summary>
+public record ServerStartupArguments(bool JsonOutput, string SettingsPath)
+{
+	public const string DefaultSettingsFileName = "ManicTimeServer.settings.json";
+
+	public static ServerStartupArguments Parse(string[] args)
+	{
+		var settingsIndex = Array.IndexOf(args, "--settings");
+		return new ServerStartupArguments(
+			args.Contains("--json"),
+			settingsIndex >= 0 && settingsIndex + 1 < args.Length
+				? args[settingsIndex + 1]
+				: Path.Combine(AppContext.BaseDirectory, DefaultSettingsFileName));
+	}
+}

@@ -1,0 +1,70 @@
+using System.Collections.Concurrent;
+using Autofac;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Runtime;
+using Server.Shell;
+
+namespace ManicTimeServer.Tests;
+
+/// <summary>The server started in-process as the program starts it, on a free port, with its own settings file and data.</summary>
+public sealed class TestServer : IDisposable
+{
+	private readonly WebHostController _controller;
+
+	public TestServer(object settings = null, string dir = null)
+	{
+		Dir = dir ?? Directory.CreateTempSubdirectory("mts").FullName;
+		SettingsPath = Path.Combine(Dir, "settings.json");
+		if (!File.Exists(SettingsPath))
+		{
+			var json = JObject.FromObject(new { url = "http://127.0.0.1:0", dataDir = "Data", logsDir = "Logs", authenticationType = "ManicTime" });
+			json.Merge(settings == null ? new JObject() : JObject.FromObject(settings));
+			File.WriteAllText(SettingsPath, json.ToString());
+		}
+
+		AppSettings = new GlobalAppSettings(SettingsPath);
+		var fileLoggerWriter = new FileLoggerWriter(AppSettings.GetSnapshot().LogsDir());
+		ApplicationLog.Writer = fileLoggerWriter;
+		var runtimeContext = new ServerRuntimeContext();
+		KeyMaterialLoader.InitializeKey();
+		KeyMaterialLoader.InitializeIv();
+		_controller = new WebHostController(AppSettings, fileLoggerWriter, () => runtimeContext.AppTime, runtimeContext);
+		Url = _controller.Initialize<TestStartup>(ServerStartupArguments.Parse([]), [], start: true);
+		(Container, Services) = TestStartup.Started[AppSettings];
+		Client = new HttpClient { BaseAddress = new Uri(Url) };
+		LogPath = fileLoggerWriter.FilePath;
+	}
+
+	public string Dir { get; }
+	public string SettingsPath { get; }
+	public string Url { get; }
+	public string LogPath { get; }
+	public GlobalAppSettings AppSettings { get; }
+	public IContainer Container { get; }
+	/// <summary>The web host's services, over <see cref="Container"/>.</summary>
+	public IServiceProvider Services { get; }
+	public HttpClient Client { get; }
+
+	public T Resolve<T>() => Services.GetRequiredService<T>();
+
+	public void Dispose()
+	{
+		_controller.Stop("test done");
+		_controller.Shutdown();
+	}
+}
+
+public class TestStartup(IContainer container, GlobalAppSettings appSettings) : Startup(container, appSettings)
+{
+	public static readonly ConcurrentDictionary<GlobalAppSettings, (IContainer, IServiceProvider)> Started = new();
+
+	public override void Configure(IApplicationBuilder app)
+	{
+		Started[appSettings] = (container, app.ApplicationServices);
+		base.Configure(app);
+	}
+}
