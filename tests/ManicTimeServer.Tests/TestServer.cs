@@ -3,15 +3,18 @@ using Autofac;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.Users;
 using Server.Shell;
 
 namespace ManicTimeServer.Tests;
 
 /// <summary>The server started in-process as the program starts it, on a free port, with its own settings file and data.</summary>
-public sealed class TestServer : IDisposable
+public class TestServer : IDisposable
 {
 	private readonly WebHostController _controller;
 
@@ -50,6 +53,26 @@ public sealed class TestServer : IDisposable
 	public HttpClient Client { get; }
 
 	public T Resolve<T>() => Services.GetRequiredService<T>();
+
+	/// <summary>A ManicTime user put into the user database as the admin web site would, signed in with the given token.</summary>
+	public async Task<ServerUser> AddUserAsync(string username, bool administrator = true, string lockSecret = null)
+	{
+		var user = await Resolve<IUserDatabase>().SaveAsync(ServerUser.CreateNew("ManicTime", username.ToLower(), username, username, null,
+			lockSecret, Resolve<PasswordHasher>().HashPassword("pw-" + username), KeyCipher.EncryptText("token-" + username), null, 0, null), default);
+		if (administrator)
+		{
+			await Resolve<ServerRoleDatabase>().AddUserServerRolesAsync(user.UserId, [WellKnownServerRoles.Administrator], default);
+		}
+
+		return user;
+	}
+
+	public HttpClient ClientFor(string username)
+	{
+		var client = new HttpClient { BaseAddress = new Uri(Url) };
+		client.DefaultRequestHeaders.Authorization = new("Bearer", "token-" + username);
+		return client;
+	}
 
 	public void Dispose()
 	{

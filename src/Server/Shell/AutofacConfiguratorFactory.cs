@@ -4,12 +4,14 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Web;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Storage;
+using Oblatix.ManicTime.Shared.Users;
 
 public static class AutofacConfiguratorFactory
 {
@@ -39,6 +41,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<SqliteRecordStore>().SingleInstance();
 		builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
 		builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
+		builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+		builder.RegisterType<ServerRoleDatabase>().SingleInstance();
 
 		builder.RegisterModule<ManicTimeAuthenticationModule>();
 		builder.RegisterActiveDirectory();

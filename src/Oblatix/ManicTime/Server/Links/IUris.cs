@@ -1,0 +1,19 @@
+namespace Oblatix.ManicTime.Server.Links;
+
+using Microsoft.Extensions.Options;
+using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
+
+public interface IUris
+{
+	/// <summary>The absolute URL of the token endpoint.</summary>
+	string Token();
+}
+
+public class Uris(IHttpContextAccessor httpContextAccessor, IOptions<RopcgOptions> ropcgOptions) : IUris
+{
+	public string Token()
+	{
+		var request = httpContextAccessor.HttpContext!.Request;
+		return $"{request.Scheme}://{request.Host}{request.PathBase}{ropcgOptions.Value.TokenPath}";
+	}
+}

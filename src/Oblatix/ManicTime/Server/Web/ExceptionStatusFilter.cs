@@ -1,0 +1,25 @@
+namespace Oblatix.ManicTime.Server.Web;
+
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+
+/// <summary>
+/// Answers the exceptions that carry a meaning for the caller with their status and message.
+/// </summary>
+public class ExceptionStatusFilter : IExceptionFilter
+{
+	public void OnException(ExceptionContext context)
+	{
+		int? statusCode = context.Exception switch
+		{
+			UnauthorizedAccessException => StatusCodes.Status403Forbidden,
+			_ => null
+		};
+
+		if (statusCode != null)
+		{
+			context.Result = new ObjectResult(context.Exception.Message) { StatusCode = statusCode };
+			context.ExceptionHandled = true;
+		}
+	}
+}

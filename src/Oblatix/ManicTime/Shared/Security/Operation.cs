@@ -1,0 +1,12 @@
+namespace Oblatix.ManicTime.Shared.Security;
+
+public enum Operation
+{
+	ConfigureClients,
+	DatabaseMerge,
+	EditLicence,
+	LeaveTypesDelete,
+	ManageScreenshots,
+	ModifyTimeline,
+	OtherPersonsLeavesEditAsAdmin
+}
