@@ -6,6 +6,8 @@ record LicenseKey(LicenseKind Kind, string? Key, string? Value)
 
     public string? Value { get; } = Value?.Trim();
 
+    public LicenseKind Type => Kind;
+
     public static LicenseKey Create(string? key, string? value)
     {
         return new LicenseKey(LicenseKind.ApiKey, key, value);
@@ -15,7 +17,7 @@ record LicenseKey(LicenseKind Kind, string? Key, string? Value)
     {
         if (Kind == LicenseKind.None)
         {
-            return "Nothing";
+            return nameof(LicenseKind.None);
         }
         if (Kind == LicenseKind.ApiKey && !string.IsNullOrEmpty(Key) && !string.IsNullOrEmpty(Value))
         {

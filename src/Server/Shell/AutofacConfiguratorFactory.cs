@@ -4,9 +4,11 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Web;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -43,6 +45,19 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
 		builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
 		builder.RegisterType<ServerRoleDatabase>().SingleInstance();
+		builder.RegisterType<DocumentDatabase>().SingleInstance();
+
+		builder.RegisterType<LicenseDataProvider>().SingleInstance();
+		builder.RegisterType<LicenseProvider>().SingleInstance();
+		builder.RegisterType<LicenseWriter>().SingleInstance();
+		builder.RegisterType<DocumentHmacSaltProvider>();
+		builder.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
+		builder.RegisterType<HashedWebCatApiKeyProvider>().SingleInstance();
+		builder.Register<IWebCatApiKeyProvider>(c =>
+				c.Resolve<GlobalAppSettings>().GetSnapshot().Get<string>("automaticCategoryAssignment.apiKey") != null
+					? c.Resolve<CloudWebCatApiKeyProvider>()
+					: c.Resolve<HashedWebCatApiKeyProvider>())
+			.SingleInstance();
 
 		builder.RegisterModule<ManicTimeAuthenticationModule>();
 		builder.RegisterActiveDirectory();

@@ -37,7 +37,7 @@ public class LicenseController : Controller
         if (license == null)
             return null;
 
-        if (license.LicenseKey.Kind == LicenseKeyKind.Trial)
+        if (license.LicenseKey.Kind == LicenseKind.None)
         {
             return new()
             {

@@ -1,0 +1,5 @@
+enum LicenseKind
+{
+    None,
+    ApiKey
+}
