@@ -67,6 +67,16 @@ public class TestServer : IDisposable
 		return user;
 	}
 
+	public static async Task<bool> EventuallyAsync(Func<bool> condition, int seconds = 15)
+	{
+		for (var i = 0; i < seconds * 10 && !condition(); i++)
+		{
+			await Task.Delay(100);
+		}
+
+		return condition();
+	}
+
 	public HttpClient ClientFor(string username)
 	{
 		var client = new HttpClient { BaseAddress = new Uri(Url) };

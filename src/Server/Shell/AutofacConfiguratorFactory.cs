@@ -4,11 +4,16 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Web;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.Mediator;
+using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -46,6 +51,12 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
 		builder.RegisterType<ServerRoleDatabase>().SingleInstance();
 		builder.RegisterType<DocumentDatabase>().SingleInstance();
+		builder.RegisterType<LeaveTypeDatabase>().SingleInstance();
+		builder.RegisterType<LeaveService>().SingleInstance();
+		builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+
+		builder.RegisterType<Mediator>().InstancePerLifetimeScope();
+		builder.RegisterAssemblyTypes(typeof(Mediator).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();
 
 		builder.RegisterType<LicenseDataProvider>().SingleInstance();
 		builder.RegisterType<LicenseProvider>().SingleInstance();
@@ -58,6 +69,9 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 					? c.Resolve<CloudWebCatApiKeyProvider>()
 					: c.Resolve<HashedWebCatApiKeyProvider>())
 			.SingleInstance();
+		builder.RegisterType<WebCatServiceStatus>().SingleInstance();
+		builder.RegisterType<CategoriesAutomaticAssignmentScheduler>().SingleInstance();
+		builder.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
 
 		builder.RegisterModule<ManicTimeAuthenticationModule>();
 		builder.RegisterActiveDirectory();

@@ -1,7 +1,9 @@
 namespace Oblatix.ManicTime.Server.Web;
 
+using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Oblatix.ManicTime.Shared;
 
 /// <summary>
 /// Answers the exceptions that carry a meaning for the caller with their status and message.
@@ -12,6 +14,8 @@ public class ExceptionStatusFilter : IExceptionFilter
 	{
 		int? statusCode = context.Exception switch
 		{
+			ValidationException or OperationValidationException => StatusCodes.Status400BadRequest,
+			NotFoundException => StatusCodes.Status404NotFound,
 			UnauthorizedAccessException => StatusCodes.Status403Forbidden,
 			_ => null
 		};

@@ -114,7 +114,14 @@ public class GlobalAppSettings
 				parent = parent[part] as JObject ?? (JObject)(parent[part] = new JObject());
 			}
 
-			parent[parts[^1]] = value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
+			if (value == null)
+			{
+				parent.Remove(parts[^1]);
+			}
+			else
+			{
+				parent[parts[^1]] = JToken.FromObject(value, Serializer);
+			}
 		}
 
 		public Task CommitAsync(CancellationToken cancellationToken = default)

@@ -31,4 +31,9 @@ public static class GlobalAppSettingsExtensions
 	{
 		return settings.Get<bool>("multitenancy.enabled");
 	}
+
+	public static void SetUsersCanSeeOtherUsersLeaves(this IGlobalAppSettingsUpdater updater, bool enabled)
+	{
+		updater.Set("leaves.usersCanSeeOtherUsersLeaves", enabled);
+	}
 }

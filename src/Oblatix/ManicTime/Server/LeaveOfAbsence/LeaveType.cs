@@ -1,0 +1,38 @@
+namespace Oblatix.ManicTime.Server.LeaveOfAbsence;
+
+using Oblatix.ManicTime.Shared.Storage;
+
+/// <summary>
+/// A kind of leave. One with a <see cref="SpecialType"/> is the server's own and can't be edited or deleted.
+/// </summary>
+public record LeaveType(int Id, string Name, string Color, string SpecialType)
+{
+	public static LeaveType CreateNew(string name, string color)
+	{
+		return new LeaveType(0, name, color, null);
+	}
+}
+
+public class LeaveTypeDatabase(SqliteRecordStore store)
+{
+	public const string Table = "LeaveTypes";
+
+	public Task<LeaveType> GetAsync(int id, CancellationToken cancellationToken)
+	{
+		return Task.FromResult(store.Get<LeaveType>(Table, id));
+	}
+
+	/// <summary>Saves the leave type; a new one (id 0) gets the next id.</summary>
+	public Task<LeaveType> SaveAsync(LeaveType leaveType, CancellationToken cancellationToken)
+	{
+		return Task.FromResult(leaveType.Id == 0
+			? store.Insert(Table, id => leaveType with { Id = id })
+			: store.Save(Table, leaveType.Id, leaveType));
+	}
+
+	public Task DeleteAsync(int id, CancellationToken cancellationToken)
+	{
+		store.Delete(Table, id);
+		return Task.CompletedTask;
+	}
+}

@@ -1,0 +1,71 @@
+namespace Oblatix.ManicTime.Shared.Scheduling;
+
+using Oblatix.ManicTime.Shared.Logging;
+
+/// <summary>
+/// Runs a pass on a timer, once per schedule (a new schedule replaces a waiting one); passes never overlap,
+/// and while a pause is held no pass runs.
+/// </summary>
+public abstract class PassScheduler
+{
+	private readonly SemaphoreSlim _passLock = new(1, 1);
+	private readonly object _timerLock = new();
+	private Timer _timer;
+
+	public void Schedule(TimeSpan delay)
+	{
+		lock (_timerLock)
+		{
+			_timer?.Dispose();
+			_timer = new Timer(_ => _ = RunAsync(), null, delay, Timeout.InfiniteTimeSpan);
+		}
+	}
+
+	public async Task<IDisposable> PauseAsync()
+	{
+		await _passLock.WaitAsync().ConfigureAwait(false);
+		return new Pause(_passLock);
+	}
+
+	/// <summary>Drops the waiting schedule and waits for a running pass to end.</summary>
+	public async Task StopAsync()
+	{
+		lock (_timerLock)
+		{
+			_timer?.Dispose();
+			_timer = null;
+		}
+
+		(await PauseAsync().ConfigureAwait(false)).Dispose();
+	}
+
+	protected abstract Task RunPassAsync();
+
+	private async Task RunAsync()
+	{
+		using (await PauseAsync().ConfigureAwait(false))
+		{
+			try
+			{
+				await RunPassAsync().ConfigureAwait(false);
+			}
+			catch (Exception ex)
+			{
+				ApplicationLog.WriteError(ex);
+			}
+		}
+	}
+
+	private sealed class Pause(SemaphoreSlim passLock) : IDisposable
+	{
+		private int _released;
+
+		public void Dispose()
+		{
+			if (Interlocked.Exchange(ref _released, 1) == 0)
+			{
+				passLock.Release();
+			}
+		}
+	}
+}
