@@ -98,7 +98,7 @@ public class ShellTests
 		Assert.DoesNotContain("<key", File.ReadAllText(keyFile));
 		File.WriteAllText(Path.Combine(keysDir, "broken.key"), "not encrypted");
 
-		using (var server = new TestServer(dir: dir))
+		using (var server = new TestServer(null, dir))
 		{
 			Assert.Equal("secret", server.Resolve<IDataProtectionProvider>().CreateProtector("test").Unprotect(protectedValue));
 			Assert.False(File.Exists(Path.Combine(keysDir, "broken.key")));

@@ -4,7 +4,9 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
@@ -16,8 +18,13 @@ using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.ServerTagging;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Storage;
+using Oblatix.ManicTime.Shared.Tagging;
+using Oblatix.ManicTime.Shared.Teams;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Shared.Users;
 
 public static class AutofacConfiguratorFactory
@@ -54,6 +61,15 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<LeaveTypeDatabase>().SingleInstance();
 		builder.RegisterType<LeaveService>().SingleInstance();
 		builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+		builder.RegisterType<TeamDatabase>().SingleInstance();
+		builder.Register(c => c.Resolve<TeamDatabase>().Saved).As<IObservable<TeamSaved>>();
+		builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+		builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+		builder.RegisterType<TagImportService>().SingleInstance();
+		builder.RegisterType<TimelineLockService>().SingleInstance();
+		builder.RegisterModule<MyTimelinesModule>();
+		builder.RegisterPrimaryTeams();
+		builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
 
 		builder.RegisterType<Mediator>().InstancePerLifetimeScope();
 		builder.RegisterAssemblyTypes(typeof(Mediator).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();

@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
+using System.Reactive.Disposables;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -50,7 +51,7 @@ public class GlobalAppSettings
 			_subscribers.Add(onChanged);
 		}
 
-		return new Subscription(() =>
+		return Disposable.Create(() =>
 		{
 			lock (_subscribers)
 			{
@@ -137,10 +138,5 @@ public class GlobalAppSettings
 				owner._updateLock.Release();
 			}
 		}
-	}
-
-	private class Subscription(Action unsubscribe) : IDisposable
-	{
-		public void Dispose() => unsubscribe();
 	}
 }

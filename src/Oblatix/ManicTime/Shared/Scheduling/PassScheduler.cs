@@ -1,5 +1,6 @@
 namespace Oblatix.ManicTime.Shared.Scheduling;
 
+using System.Reactive.Disposables;
 using Oblatix.ManicTime.Shared.Logging;
 
 /// <summary>
@@ -24,7 +25,7 @@ public abstract class PassScheduler
 	public async Task<IDisposable> PauseAsync()
 	{
 		await _passLock.WaitAsync().ConfigureAwait(false);
-		return new Pause(_passLock);
+		return Disposable.Create(() => _passLock.Release());
 	}
 
 	/// <summary>Drops the waiting schedule and waits for a running pass to end.</summary>
@@ -52,19 +53,6 @@ public abstract class PassScheduler
 			catch (Exception ex)
 			{
 				ApplicationLog.WriteError(ex);
-			}
-		}
-	}
-
-	private sealed class Pause(SemaphoreSlim passLock) : IDisposable
-	{
-		private int _released;
-
-		public void Dispose()
-		{
-			if (Interlocked.Exchange(ref _released, 1) == 0)
-			{
-				passLock.Release();
 			}
 		}
 	}
