@@ -6,11 +6,16 @@ using Oblatix.ManicTime.Server.ActiveDirectory;
 using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
+using Oblatix.ManicTime.Server.Notifications;
+using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
+using Oblatix.ManicTime.Server.Screenshots;
+using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
+using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Server.Web;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
@@ -60,6 +65,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<DocumentDatabase>().SingleInstance();
 		builder.RegisterType<LeaveTypeDatabase>().SingleInstance();
 		builder.RegisterType<LeaveService>().SingleInstance();
+		builder.RegisterType<AnnualLeaveDatabase>().SingleInstance();
+		builder.RegisterType<Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves.AssignmentUpdaterFactory>().SingleInstance();
 		builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
 		builder.RegisterType<TeamDatabase>().SingleInstance();
 		builder.Register(c => c.Resolve<TeamDatabase>().Saved).As<IObservable<TeamSaved>>();
@@ -70,6 +77,15 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterModule<MyTimelinesModule>();
 		builder.RegisterPrimaryTeams();
 		builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
+
+		builder.RegisterInstance(TimeProvider.System);
+		builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+		builder.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
+		builder.RegisterType<TokenGenerator>().SingleInstance();
+		builder.RegisterType<NotificationService>().SingleInstance();
+		builder.RegisterType<ScreenshotsDiagnosticsService>().SingleInstance();
+		builder.RegisterType<TagCombinationListDatabase>().SingleInstance();
+		builder.RegisterType<UserService>().AsSelf().As<IUserService>().SingleInstance();
 
 		builder.RegisterType<Mediator>().InstancePerLifetimeScope();
 		builder.RegisterAssemblyTypes(typeof(Mediator).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>)).InstancePerLifetimeScope();

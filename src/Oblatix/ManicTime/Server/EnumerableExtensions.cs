@@ -8,4 +8,12 @@ public static class EnumerableExtensions
 	{
 		return collection == null || collection.Count == 0;
 	}
+
+	public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+	{
+		foreach (var item in items)
+		{
+			list.Remove(item);
+		}
+	}
 }

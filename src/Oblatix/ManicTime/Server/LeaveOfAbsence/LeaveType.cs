@@ -4,8 +4,10 @@ using Oblatix.ManicTime.Shared.Storage;
 
 /// <summary>
 /// A kind of leave. One with a <see cref="SpecialType"/> is the server's own and can't be edited or deleted.
+/// An accrued vacation accumulates days per year at a rate.
 /// </summary>
-public record LeaveType(int Id, string Name, string Color, string SpecialType)
+public record LeaveType(int Id, string Name, string Color, string SpecialType, bool IsAccruedVacation = false,
+	decimal? DefaultQuantityPerYear = null, decimal? DefaultLeaveAccumulationRate = null)
 {
 	public static LeaveType CreateNew(string name, string color)
 	{
@@ -28,6 +30,12 @@ public class LeaveTypeDatabase(SqliteRecordStore store)
 		return Task.FromResult(leaveType.Id == 0
 			? store.Insert(Table, id => leaveType with { Id = id })
 			: store.Save(Table, leaveType.Id, leaveType));
+	}
+
+	/// <summary>Every leave type kept is available.</summary>
+	public Task<LeaveType[]> GetAllAvailableAsync(CancellationToken cancellationToken)
+	{
+		return Task.FromResult(store.GetAll<LeaveType>(Table));
 	}
 
 	public Task DeleteAsync(int id, CancellationToken cancellationToken)

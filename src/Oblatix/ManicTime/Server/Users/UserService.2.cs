@@ -4,19 +4,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac.Features.AttributeFilters;
-using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Attributes;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Multitenancy;
-using Oblatix.ManicTime.Shared.Paths;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.RemoteUserData;
-using Oblatix.ManicTime.Shared.Reporting;
 using Oblatix.ManicTime.Shared.Scheduling;
-using Oblatix.ManicTime.Shared.Settings.Services;
 using Oblatix.ManicTime.Shared.SystemInformation;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
@@ -38,6 +32,17 @@ namespace Oblatix.ManicTime.Server.Users
             }
         }
 
+
+        /// <summary>
+        /// Removes what refers to the user: roles, teams, custom work times and timelines.
+        /// </summary>
+        private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
+        {
+            await _serverRoleDatabase.DeleteAllUserServerRolesAsync(new[] { user.UserId }, cancellationToken).ConfigureAwait(false);
+            await _teamDatabase.DeleteAllUserTeamsAsync(new[] { user.UserId }, cancellationToken).ConfigureAwait(false);
+            await RemoveAllWorktimeSettingsForAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            await DeleteUserTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+        }
 
         private async Task RemoveAllWorktimeSettingsForAsync(int userId, CancellationToken cancellationToken)
         {

@@ -74,11 +74,11 @@ public partial class UserService : IUserService
 
     public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
     {
-        var licenseInfo = _licenseReader.Read();
+        var licenseInfo = _licenseReader.Validate();
         var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken)
             .ConfigureAwait(false);
 
-        return users.Length < (licenseInfo?.Info.UserLimit ?? 1);
+        return users.Length < (licenseInfo?.Extension.SeatCount ?? 1);
     }
 
     public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)

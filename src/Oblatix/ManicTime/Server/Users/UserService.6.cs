@@ -1,10 +1,6 @@
-using Oblatix.ManicTime.Server.Logging;
-using Oblatix.ManicTime.Server.LoginConfirmationKeys;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Cryptography;
 using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.Onboarding;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 using Microsoft.Extensions.DependencyInjection;

@@ -63,20 +63,5 @@ namespace Oblatix.ManicTime.Server.Users {
             serverUser = serverUser.SetMailError(mailError);
             await this._userDatabase.SaveAsync(serverUser, cancellationToken).ConfigureAwait(false);
         }
-
-        public async Task<ServerUser?> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken) {
-            using IDisposable _ = Profiler.Task("UserService.SetPrimaryTeamAsync");
-
-            ServerUser[] serverUsers = await this._userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false);
-            ServerUser? serverUser = serverUsers.SingleOrDefault();
-            if (serverUser == null) {
-                return null;
-            }
-
-            serverUser = serverUser.SetPrimaryTeamId(primaryTeamId);
-            await this._userDatabase.SaveAsync(serverUser, cancellationToken).ConfigureAwait(false);
-
-            return serverUser;
-        }
     }
 }

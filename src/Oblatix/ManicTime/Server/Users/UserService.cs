@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.DirectoryServices.AccountManagement;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.Versioning;
@@ -17,7 +18,6 @@ using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.AsyncHelpers;
-using Oblatix.ManicTime.Shared.Configuration;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Teams;
@@ -89,33 +89,6 @@ public partial class UserService : IUserService
 
     public bool CanEditUsers => true;
 
-    public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
-    {
-        var user = await _userDatabase.GetManyAsync(new[] { userId }, null, cancellationToken);
-        if (user.Length == 0)
-            return;
-
-        var userName = user.Single().UserName;
-
-        var serverConfigUsersCount = _userDatabase.GetServerUserCount();
-
-        if (serverConfigUsersCount <= 1)
-        {
-            throw new InvalidOperationException($"Cannot remove last user '{userName}'");
-        }
-
-        DeleteUserDataFromFolder(userName);
-        DeleteUserPluginDataFromFolder(userName);
-        DeleteArchivedUserDataFromFolder(userName);
-
-        _userContextScopeFactory.Create(userId);
-
-        await _serverRoleDatabase.DeleteAllUserServerRolesAsync(new[] { userId }, cancellationToken);
-        await _teamDatabase.DeleteAllUserTeamsAsync(new[] { userId }, cancellationToken);
-        await _teamDatabase.NotifyTeamRelationDatabaseChangeAsync();
-        await _userDatabase.DeleteAsync(userId, cancellationToken);
-    }
-
     public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
     {
         foreach (var removedUser in await _userDatabase.GetAllDeletedAsync(cancellationToken))
@@ -161,6 +134,16 @@ public partial class UserService : IUserService
                 }
             }
         }
+    }
+
+    [SupportedOSPlatform("windows")]
+    private static IEnumerable<(string UserName, string DisplayName, string Email)> GetAdUsers()
+    {
+        using var context = new PrincipalContext(ContextType.Domain);
+        using var searcher = new PrincipalSearcher(new UserPrincipal(context));
+        return searcher.FindAll().OfType<UserPrincipal>()
+            .Select(u => ($"{context.Name}\\{u.SamAccountName}", u.DisplayName ?? "", u.EmailAddress))
+            .ToArray();
     }
 
     [SupportedOSPlatform("windows")]
@@ -232,79 +215,12 @@ public partial class UserService : IUserService
         }
     }
 
-    public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources,
-        CancellationToken cancellationToken)
-    {
-        var tasks = userSources.Select(source => Task.Run(() => GetOrCreateUserAsync(source, cancellationToken))).ToArray();
-        await Task.WhenAll(tasks);
-        return tasks.Select(a => a.Result.User).ToArray();
-    }
-
     /// <summary>
-    /// Gets <see cref="ServerUser"/> from database based on <see cref="IUserSource"/>. If user does not exist in the database,
-    /// the user can optionally be created with <see cref="IUserSource"/> credentials. This happens internally if you use the
-    /// already authenticated <c>manictime_client</c> token. More details should be available in the middleware, that authenticates users by token.
+    /// The first user added by hand, not imported from another authentication source, if any.
     /// </summary>
-    /// <param name="userSource">Source for <see cref="ServerUser"/></param>
-    /// <param name="cancellationToken">Cancellation token</param>
-    /// <returns>User and a boolean that tells us if the user is new or already exists</returns>
-    public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
+    private async Task<IUserSource> GetFirstManualUserSourceAsync(CancellationToken cancellationToken)
     {
-        using var lck = await _getOrCreateUserLock.LockAsync(userSource.UserName, cancellationToken);
-        var existingUser = await GetAsync(userSource, cancellationToken);
-
-        // MTU-86
-        if (existingUser != null)
-        {
-            _ = Task.Run(() => UpdateUserDetailsFromActiveDirectoryAsync(new[] { existingUser }, new CancellationTokenSource(10000).Token), default);
-            return new GetOrCreateUserResult(existingUser, false);
-        }
-
-        // user does not exist, we'll create him in the global database
-
-        // when user is created without ambiguity check, we always move to next step
-        var canCreateUser = true;
-        if (_globalAppSettings.LoginRequestUsernameAmbiguityCheck)
-        {
-            // attempting to create a user, in case of ambiguous username it shouldn't be created
-            // these checks are only done when AmbiguousUserNameCheck feature is enabled. The other checks in the loop
-            // below this check compare local user names, split by the local machine name (it overrides user names with non-machine name domain names), so it was redundant. Independent of the "LoginRequestUsernameAmbiguityCheck" feature.
-
-            // next, check if specified user name already exists in database.
-            // If it does, then it means that we have the same user, that can be authenticated using multiple paths
-            // and it won't cause duplicates
-            var existingUserNames = new[] { userSource.UserName, userSource.UserName.Split('\\')[0] };
-
-            var users = await _userDatabase.GetManyAsync(null, existingUserNames, cancellationToken);
-            // if we don't have multiple users (what means, that it would error out at server startup),
-            // just by user name, we are creating the user that was fetched from the host (if it does not exist)
-            // if we got multiple users, it means that username was ambiguous and we created the same user more than once,
-            // so we should not create a user at all
-            canCreateUser = users.Length <= 1;
-        }
-
-        if (canCreateUser)
-        {
-            var serverUser = await CreateUserAsync(userSource, cancellationToken);
-            return new GetOrCreateUserResult(serverUser, true);
-        }
-
-        throw new AuthenticationException("Ambiguous username found in the server config database");
-    }
-
-    /// <summary>
-    /// Gets user from database based on <see cref="IUserSource"/>. It does not care about the server spec reached.
-    /// </summary>
-    /// <param name="userSource"><see cref="IUserSource"/></param>
-    public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        var serverUser = await _userDatabase.GetOneAsync(new[]
-        {
-            userSource.Sid,
-            userSource.UserName
-        }, cancellationToken);
-
-        return serverUser;
+        return (await _userDatabase.GetAllUsersAsync(cancellationToken)).OrderBy(u => u.Id).FirstOrDefault(u => !u.IsImported);
     }
 
     /// <summary>
@@ -376,47 +292,6 @@ public partial class UserService : IUserService
         await _notificationService.TriggerAllNotifications(serverUser.Id, NotificationRecipient.Admin, null, null, cancellationToken);
 
         return serverUser;
-    }
-
-    public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        // update the user in the list of users
-        var existingUser = await GetAsync(user, cancellationToken);
-        if (existingUser != null)
-        {
-            return existingUser;
-        }
-
-        return await CreateUserAsync(user, cancellationToken);
-    }
-
-    public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        // update the user in the list of users
-        var existingUser = await GetAsync(user, cancellationToken);
-        if (existingUser != null)
-        {
-            return existingUser;
-        }
-
-        var manualUserSource = await GetFirstManualUserSourceAsync(cancellationToken);
-        if (manualUserSource != null)
-        {
-            return await CreateUserAsync(manualUserSource, cancellationToken);
-        }
-
-        return await CreateUserAsync(new ManicTimeUser
-        {
-            Sid = user.Sid,
-            UserName = user.UserName,
-            DisplayName = user.DisplayName,
-            Guid = Guid.Empty,
-            IsImported = false,
-            IsLocked = true,
-            Email = null,
-            IsEmailLocked = false,
-            IsTimelineLocked = false
-        }, cancellationToken);
     }
 
     /// <summary>

@@ -36,4 +36,21 @@ public static class GlobalAppSettingsExtensions
 	{
 		updater.Set("leaves.usersCanSeeOtherUsersLeaves", enabled);
 	}
+
+	public static List<CustomWorkTimeSettings> GetWorkTimeCustomWorkTime(this IGlobalAppSettingsSnapshot settings)
+	{
+		return settings.Get<List<CustomWorkTimeSettings>>("workTime.customWorkTime") ?? [];
+	}
+
+	public static void SetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater, List<CustomWorkTimeSettings> customWorkTimes)
+	{
+		updater.Set("workTime.customWorkTime", customWorkTimes);
+	}
+}
+
+/// <summary>A user's own work time; what it holds besides the user is kept as it is.</summary>
+public record CustomWorkTimeSettings(int UserId)
+{
+	[Newtonsoft.Json.JsonExtensionData]
+	public IDictionary<string, Newtonsoft.Json.Linq.JToken> Values { get; init; }
 }

@@ -4,7 +4,7 @@ namespace Oblatix.ManicTime.Shared.Users;
 /// A user of the server. ManicTime users have <see cref="UserType"/> "ManicTime" and the lower-case username as <see cref="UserKey"/>;
 /// <see cref="LockSecret"/>, <see cref="Token"/> and the reset and cookie secrets are kept encrypted with KeyCipher, <see cref="Password"/> as a hash.
 /// </summary>
-public record ServerUser
+public record ServerUser : IUserSource
 {
 	public int UserId { get; init; }
 	public string UserType { get; init; }
@@ -23,6 +23,16 @@ public record ServerUser
 	public bool Archived { get; init; }
 	public bool Deleted { get; init; }
 
+	/// <summary>The server's website user: the first user, whose roles and teams later users take.</summary>
+	public bool IsDefault { get; init; }
+
+	public int Id => UserId;
+	public string UserName => Username;
+	public string DisplayName => Name;
+	public string Sid => UserKey;
+	public bool IsImported => UserType != "ManicTime";
+	public bool IsLocked => LockSecret != null;
+
 	public static ServerUser CreateNew(string userType, string userKey, string username, string name, string email,
 		string lockSecret, string password, string token, string cookieSecret, int userId, int? primaryTeamId)
 	{
@@ -32,4 +42,30 @@ public record ServerUser
 			Password = password, Token = token, CookieSecret = cookieSecret, UserId = userId, PrimaryTeamId = primaryTeamId
 		};
 	}
+
+	public Task<UserDetails> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken) => Task.FromResult(new UserDetails(Name, Email));
+
+	public ServerUser Update(string username, string name, string userKey, string email) =>
+		this with { Username = username, Name = name, UserKey = userKey, Email = email ?? Email };
+
+	public ServerUser Lock(string lockSecret) => this with { LockSecret = lockSecret };
+
+	public ServerUser Unlock(string password, string token, string cookieSecret) =>
+		this with { LockSecret = null, Password = password, Token = token, CookieSecret = cookieSecret };
+
+	public ServerUser ForgetPassword(string passwordResetSecret, DateTime passwordResetDate) =>
+		this with { PasswordResetSecret = passwordResetSecret, PasswordResetDate = passwordResetDate };
+
+	public ServerUser ResetPassword(string password, string token, string cookieSecret) =>
+		RemoveResetPassword() with { Password = password, Token = token, CookieSecret = cookieSecret };
+
+	public ServerUser ResetPasswordHard(string password, string token, string cookieSecret) => ResetPassword(password, token, cookieSecret);
+
+	public ServerUser RemoveResetPassword() => this with { PasswordResetSecret = null, PasswordResetDate = null };
+
+	public ServerUser SetMailError(string mailError) => this with { MailError = mailError };
+
+	public ServerUser Archive() => this with { Archived = true };
+
+	public ServerUser Delete() => this with { Deleted = true };
 }
