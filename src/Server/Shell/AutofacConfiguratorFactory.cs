@@ -79,7 +79,7 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
 		builder.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
 
 		builder.RegisterInstance(TimeProvider.System);
-		builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+		builder.RegisterType(typeof(WindowsUserFinder)).As<IWindowsUserFinder>().SingleInstance();
 		builder.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
 		builder.RegisterType<TokenGenerator>().SingleInstance();
 		builder.RegisterType<NotificationService>().SingleInstance();

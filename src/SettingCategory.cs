@@ -1,0 +1,5 @@
+internal enum SettingCategory
+{
+    Default,
+    Custom
+}
