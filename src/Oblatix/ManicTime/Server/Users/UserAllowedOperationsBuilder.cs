@@ -41,14 +41,12 @@ public class UserAllowedOperationsBuilder(string authenticationType, int current
 }
 
 /// <summary>
-/// The allowed operations of many users, each built once.
+/// The allowed operations of many users, by the same rules.
 /// </summary>
 public class UsersAllowedOperationsBuilder(UserAllowedOperationsBuilder userAllowedOperationsBuilder)
 {
-	private readonly Dictionary<int, IReadOnlySet<ServerUserOperation>> _built = new();
-
 	public IReadOnlySet<ServerUserOperation> GetAllowedOperationsBuilder(ServerUser user)
 	{
-		return _built.TryGetValue(user.UserId, out var operations) ? operations : _built[user.UserId] = userAllowedOperationsBuilder.Build(user);
+		return userAllowedOperationsBuilder.Build(user);
 	}
 }
