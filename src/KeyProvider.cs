@@ -3,9 +3,6 @@ using System.Text;
 
 internal static class KeyProvider
 {
-    /// <summary>
-    /// Fills the settings' data (their name, label and priority) and its checksum, the data signed with the settings' signing key.
-    /// </summary>
     internal static void GenerateKeyCredentials(CryptoSettings settings)
     {
         var data = Encoding.UTF8.GetBytes($"{settings.Name}|{settings.Label}|{settings.Priority}");

@@ -1,9 +1,6 @@
 using Oblatix.ManicTime.Server.ClientSettings.Dto;
 using Oblatix.ManicTime.Shared.AppSettings;
 
-/// <summary>
-/// Stores the chosen licence as the global client settings' licensing licence.
-/// </summary>
 class LicenseWriter(GlobalAppSettings globalAppSettings)
 {
     public async Task WriteAsync(LicenseKey licenseKey, CancellationToken cancellationToken)

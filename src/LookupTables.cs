@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-/// <summary>The project's string table.</summary>
 internal static class ErrorMessages
 {
     private static readonly Dictionary<int, string> Strings = new()
@@ -13,7 +12,6 @@ internal static class ErrorMessages
     public static string xsr(int id) => Strings[id];
 }
 
-/// <summary>The project's table of integer constants.</summary>
 internal static class CodeLookup
 {
     private static readonly Dictionary<int, int> Constants = new()

@@ -2,9 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Xml;
 
-/// <summary>
-/// Keys and bytes in XML elements, as base64 text.
-/// </summary>
 internal static class XmlCodec
 {
     public static RSACryptoServiceProvider GenerateRSAProvider()

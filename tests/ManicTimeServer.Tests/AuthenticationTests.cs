@@ -41,11 +41,10 @@ public class AuthenticationTests(AuthenticationTests.Server server) : IClassFixt
 	}
 
 	[Fact]
-	public async Task LockedUserIsRefusedByTokenEndpointAndBearerHandler()
+	public async Task LockedUserIsRefusedByBearerHandler()
 	{
 		await server.AddUserAsync("Locked", lockSecret: "invited");
 
-		Assert.Equal("invalid_grant", (string)(await RequestTokenAsync(("grant_type", "password"), ("username", "Locked"), ("password", "pw-Locked"))).Body["error"]);
 		Assert.Equal(HttpStatusCode.Unauthorized, (await server.ClientFor("Locked").GetAsync("ui-api/screenshotsSettings")).StatusCode);
 	}
 

@@ -3,6 +3,7 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.Storage;
 using Xunit;
 
 namespace ManicTimeServer.Tests;
@@ -96,7 +97,8 @@ public class LicenseTests(LicenseTests.Server server) : IClassFixture<LicenseTes
 		Assert.IsType<HashedWebCatApiKeyProvider>(provider);
 		Assert.Null(await provider.GetApiKeyAsync());
 
-		await server.Resolve<DocumentDatabase>().SaveAsync(DocumentType.AutomaticCategoryAssignmentService, "app", "{}", default);
+		server.Resolve<SqliteRecordStore>().Save(DocumentDatabase.Table, "AutomaticCategoryAssignmentService/app",
+			new Document(new DocumentMetadata(DocumentType.AutomaticCategoryAssignmentService, "app", DateTime.UtcNow), "{}"));
 		var salt = await new HashedWebCatApiKeyProvider(server.Resolve<IServiceProvider>()).GetApiKeyAsync();
 
 		Assert.Matches("^.+=:.+=$", salt);

@@ -106,6 +106,14 @@ public class ShellTests
 	}
 
 	[Fact]
+	public void RelativeScreenshotsDirStartsAtSettingsFolder()
+	{
+		using var server = new TestServer(new { screenshots = new { dir = "Shots" } });
+
+		Assert.True(Directory.Exists(Path.Combine(server.Dir, "Shots")));
+	}
+
+	[Fact]
 	public void SamplingProcessorSetsFullSamplingForExcludedCategoryAndSeverity()
 	{
 		var next = new RecordingProcessor();

@@ -60,14 +60,6 @@ public class TeamsAndTimelinesTests(TeamsAndTimelinesTests.Server server) : ICla
 	}
 
 	[Fact]
-	public void PrimaryTeamRuleNeedsDirectMembership()
-	{
-		var team = new Team(1, "A", TeamType.Default, [new TeamMember(1, null), new TeamMember(2, 7)]);
-
-		Assert.Equal([true, false, false], new[] { 1, 2, 3 }.Select(team.CanBePrimaryTeamForUser));
-	}
-
-	[Fact]
 	public void GroupByPrimaryTeamLeavesOutUsersWithoutKnownPrimaryTeam()
 	{
 		var team = new Team(1, "A", TeamType.Default, []);

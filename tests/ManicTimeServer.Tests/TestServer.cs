@@ -13,7 +13,6 @@ using Server.Shell;
 
 namespace ManicTimeServer.Tests;
 
-/// <summary>The server started in-process as the program starts it, on a free port, with its own settings file and data.</summary>
 public class TestServer : IDisposable
 {
 	private readonly WebHostController _controller;
@@ -48,13 +47,11 @@ public class TestServer : IDisposable
 	public string LogPath { get; }
 	public GlobalAppSettings AppSettings { get; }
 	public IContainer Container { get; }
-	/// <summary>The web host's services, over <see cref="Container"/>.</summary>
 	public IServiceProvider Services { get; }
 	public HttpClient Client { get; }
 
 	public T Resolve<T>() => Services.GetRequiredService<T>();
 
-	/// <summary>A ManicTime user put into the user database as the admin web site would, signed in with the given token.</summary>
 	public async Task<ServerUser> AddUserAsync(string username, bool administrator = true, string lockSecret = null)
 	{
 		var user = await Resolve<IUserDatabase>().SaveAsync(ServerUser.CreateNew("ManicTime", username.ToLower(), username, username, null,

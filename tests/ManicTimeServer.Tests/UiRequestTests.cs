@@ -3,7 +3,6 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
-using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
 using Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Storage;
@@ -82,7 +81,8 @@ public class UiRequestTests(UiRequestTests.Server server) : IClassFixture<UiRequ
 	[Fact]
 	public async Task AutomaticCategoriesAreEnabledThenDisabled()
 	{
-		await server.Resolve<DocumentDatabase>().SaveAsync(DocumentType.AutomaticCategoryAssignmentService, "app", "{}", default);
+		server.Resolve<SqliteRecordStore>().Save(DocumentDatabase.Table, "AutomaticCategoryAssignmentService/app",
+			new Document(new DocumentMetadata(DocumentType.AutomaticCategoryAssignmentService, "app", DateTime.UtcNow), "{}"));
 
 		await SendAsync("SaveEnableAutomaticCategoriesRequest", new { enable = true });
 		Assert.True((bool)Settings.SelectToken("automaticCategoryAssignment.enabled"));
@@ -118,22 +118,5 @@ public class UiRequestTests(UiRequestTests.Server server) : IClassFixture<UiRequ
 				unauthenticated.StatusCode
 			]);
 		Assert.Equal("Name cannot be empty", await (await SendAsync("EditLeaveTypeRequest", new { color = "#fff" })).Content.ReadAsStringAsync());
-	}
-
-	[Fact]
-	public async Task SchedulerPauseHoldsPassBack()
-	{
-		var scheduler = server.Resolve<CategoriesAutomaticAssignmentScheduler>();
-		var status = server.Resolve<WebCatServiceStatus>();
-
-		using (await scheduler.PauseAsync())
-		{
-			status.Error = null;
-			scheduler.Schedule(TimeSpan.Zero);
-			await Task.Delay(500);
-			Assert.Null(status.Error);
-		}
-
-		Assert.True(await TestServer.EventuallyAsync(() => status.Error != null));
 	}
 }

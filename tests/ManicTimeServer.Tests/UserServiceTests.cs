@@ -1,6 +1,5 @@
 using Autofac;
 using Newtonsoft.Json.Linq;
-using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.Storage;
@@ -126,11 +125,23 @@ public class UserServiceTests(UserServiceTests.Server server) : IClassFixture<Us
 		Assert.Null(await server.Resolve<ITimelineService>().GetTimelineAsync("leaving-tl", default));
 		Assert.Equal("""[{"userId":1000,"hours":6}]""", JObject.Parse(File.ReadAllText(server.SettingsPath)).SelectToken("workTime.customWorkTime")!.ToString(Newtonsoft.Json.Formatting.None));
 
-		await server.Resolve<ServerRoleDatabase>().AddUserServerRolesAsync(user.UserId, ["Viewer"], default);
+		async Task AddReferencesAsync()
+		{
+			await server.Resolve<ServerRoleDatabase>().AddUserServerRolesAsync(user.UserId, ["Viewer"], default);
+			store.Save(TeamDatabase.Table, 50, new Team(50, "Leavers", TeamType.Default, [new TeamMember(user.UserId, null)]));
+			store.Save(TimelineService.Table, "late-tl", new Timeline("late-tl", "ManicTime/Tags", user.UserId, "Late"));
+		}
+
+		await AddReferencesAsync();
 		await Users.RemoveAllDeletedUserReferences(default);
-		await server.Resolve<ServerRoleDatabase>().AddUserServerRolesAsync(user.UserId, ["Viewer"], default);
+		Assert.Empty(await server.Resolve<ServerRoleDatabase>().GetByUsersAsync([user.UserId], default));
+		Assert.Empty(store.Get<Team>(TeamDatabase.Table, 50).Members);
+		Assert.Null(await server.Resolve<ITimelineService>().GetTimelineAsync("late-tl", default));
+
+		await AddReferencesAsync();
 		await Users.RemoveAllDeletedUserReferencesAsync(default);
 		Assert.Empty(await server.Resolve<ServerRoleDatabase>().GetByUsersAsync([user.UserId], default));
+		Assert.Empty(store.Get<Team>(TeamDatabase.Table, 50).Members);
 	}
 
 	[Fact]
@@ -166,15 +177,9 @@ public class UserServiceTests(UserServiceTests.Server server) : IClassFixture<Us
 	}
 
 	[Fact]
-	public async Task PrimaryTeamIsSetThroughLeaveAssignments()
+	public async Task PrimaryTeamIsSavedOnlyWhenChanged()
 	{
 		var user = await server.AddUserAsync("Kim");
-		var store = server.Resolve<SqliteRecordStore>();
-		store.Save(TeamDatabase.Table, 7, new Team(7, "Field", TeamType.Default, [new TeamMember(user.UserId, null)]));
-		var vacation = await server.Resolve<LeaveTypeDatabase>().SaveAsync(new LeaveType(0, "Vacation", "#0f0", null, true, 20, 2), default);
-		var start = DateTime.UtcNow.Date.AddDays(1);
-		store.Insert(LeaveService.Table, id => new Leave(id, user.UserId, vacation.Id, LeaveStatus.Approved, start, start.AddDays(2), [new LeaveDay(vacation.Id, 3, 5)]));
-		store.Save(AnnualLeaveDatabase.Table, AnnualLeaveDatabase.Key(user.UserId, vacation.Id), new AnnualLeave(user.UserId, vacation.Id, 3, true, null));
 
 		var withTeam = await Users.SetPrimaryTeamAsync(user.UserId, 7, default);
 		var unchanged = await Users.SetPrimaryTeamAsync(user.UserId, 7, default);

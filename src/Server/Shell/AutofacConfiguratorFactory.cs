@@ -40,9 +40,6 @@ public static class AutofacConfiguratorFactory
 	}
 }
 
-/// <summary>
-/// Builds the container of the server's own classes.
-/// </summary>
 public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArguments startupArguments, ServerRuntimeContext runtimeContext)
 {
 	public IServiceProvider Configure()

@@ -1,8 +1,5 @@
 namespace Server.Shell;
 
-/// <summary>
-/// What the start reads from its command line: <c>--json</c> (console lines as JSON objects) and <c>--settings &lt;file&gt;</c>.
-/// </summary>
 public record ServerStartupArguments(bool JsonOutput, string SettingsPath)
 {
 	public const string DefaultSettingsFileName = "ManicTimeServer.settings.json";

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 public static class TaskExtensions
 {
-	/// <summary>Awaits without coming back to the caller's context.</summary>
 	public static ConfiguredTaskAwaitable ConfigAwait(this Task task) => task.ConfigureAwait(false);
 
 	public static ConfiguredTaskAwaitable<T> ConfigAwait<T>(this Task<T> task) => task.ConfigureAwait(false);

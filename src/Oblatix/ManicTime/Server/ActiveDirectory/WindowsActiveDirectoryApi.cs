@@ -1,6 +1,6 @@
-namespace Oblatix.ManicTime.Server.ActiveDirectory;
-
 using System.Runtime.Versioning;
+
+namespace Oblatix.ManicTime.Server.ActiveDirectory;
 
 [SupportedOSPlatform("windows")]
 public class WindowsActiveDirectoryApi : IActiveDirectoryApi

@@ -1,7 +1,7 @@
-namespace Oblatix.ManicTime.Server.Authentication;
-
-public static class ServerAuthenticationSchemes
+namespace Oblatix.ManicTime.Server.Authentication
 {
-	/// <summary>Bearer tokens of ManicTime users, the default scheme.</summary>
-	public const string OAuth = "OAuth";
+    public static class ServerAuthenticationSchemes
+    {
+        public const string OAuth = "OAuth";
+    }
 }

@@ -2,7 +2,6 @@ namespace Oblatix.ManicTime.Server.LeaveOfAbsence;
 
 using Oblatix.ManicTime.Shared.Storage;
 
-/// <summary>A user's yearly allowance of a leave type.</summary>
 public record AnnualLeave(int UserId, int LeaveTypeId, decimal? LeaveAccumulationRate, bool IsAvailable, DateTime? LeaveEndDate);
 
 public class AnnualLeaveDatabase(SqliteRecordStore store)
@@ -16,7 +15,6 @@ public class AnnualLeaveDatabase(SqliteRecordStore store)
 		return Task.FromResult(store.Get<AnnualLeave>(Table, Key(userId, leaveTypeId)));
 	}
 
-	/// <summary>The annual leave with only its end date.</summary>
 	public async Task<AnnualLeave> GetOneLeaveEndDateOnlyAsync(int userId, int leaveTypeId, CancellationToken cancellationToken)
 	{
 		var annualLeave = await GetOneOrNullAsync(userId, leaveTypeId, cancellationToken).ConfigureAwait(false);

@@ -11,11 +11,9 @@ public enum LeaveStatus
 
 public enum LeaveApplicationType
 {
-	/// <summary>Leaves of every application type.</summary>
 	None
 }
 
-/// <summary>A user's leave of one leave type from one date to another, with its days.</summary>
 public record Leave(int Id, int UserId, int LeaveTypeId, LeaveStatus LeaveStatus = LeaveStatus.Approved, DateTime FromDate = default,
 	DateTime ToDate = default, LeaveDay[] LeaveDays = null);
 
@@ -43,14 +41,12 @@ public class LeaveService(SqliteRecordStore store, GlobalAppSettings appSettings
 		return Task.FromResult(store.GetAll<Leave>(Table));
 	}
 
-	/// <summary>Deletes the leave whatever its state.</summary>
 	public Task ForceDeleteAsync(int id, CancellationToken cancellationToken)
 	{
 		store.Delete(Table, id);
 		return Task.CompletedTask;
 	}
 
-	/// <summary>The user's approved leaves (and pending ones too if asked) starting in the year, of one leave type or, with 0, of all.</summary>
 	public Task<Leave[]> GetAppliedForUserAsync(int userId, int year, bool includePending, int leaveTypeId, CancellationToken cancellationToken)
 	{
 		return Task.FromResult(store.GetAll<Leave>(Table)
@@ -59,7 +55,6 @@ public class LeaveService(SqliteRecordStore store, GlobalAppSettings appSettings
 			.ToArray());
 	}
 
-	/// <summary>The user's leaves that overlap the range, narrowed by the flags.</summary>
 	public Task<Leave[]> GetLeaveApplicationsAsync(DateTimeOffset fromDate, DateTimeOffset toDate, int userId, bool approvedOnly, bool pendingOnly,
 		bool startingInRangeOnly, bool endingInRangeOnly, LeaveApplicationType applicationType, CancellationToken cancellationToken)
 	{
@@ -70,7 +65,6 @@ public class LeaveService(SqliteRecordStore store, GlobalAppSettings appSettings
 			.ToArray());
 	}
 
-	/// <summary>For each accrued vacation, the days the user has accumulated this year at their rate (else the type's).</summary>
 	public Task<LeaveBalance[]> GetAccumulatedLeaveDaysAsync(int userId, CancellationToken cancellationToken)
 	{
 		var now = timeProvider.GetUtcNow();
@@ -83,7 +77,6 @@ public class LeaveService(SqliteRecordStore store, GlobalAppSettings appSettings
 			.ToArray());
 	}
 
-	/// <summary>The user's own working and rest days (settings "leaves.workingDays.users.&lt;id&gt;"), else the global ones if asked.</summary>
 	public Task<WorkingDays> GetWorkingDaysAsync(int userId, bool fallBackToGlobal, CancellationToken cancellationToken)
 	{
 		var settings = appSettings.GetSnapshot();

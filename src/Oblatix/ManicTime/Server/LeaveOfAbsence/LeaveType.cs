@@ -2,10 +2,6 @@ namespace Oblatix.ManicTime.Server.LeaveOfAbsence;
 
 using Oblatix.ManicTime.Shared.Storage;
 
-/// <summary>
-/// A kind of leave. One with a <see cref="SpecialType"/> is the server's own and can't be edited or deleted.
-/// An accrued vacation accumulates days per year at a rate.
-/// </summary>
 public record LeaveType(int Id, string Name, string Color, string SpecialType, bool IsAccruedVacation = false,
 	decimal? DefaultQuantityPerYear = null, decimal? DefaultLeaveAccumulationRate = null)
 {
@@ -24,7 +20,6 @@ public class LeaveTypeDatabase(SqliteRecordStore store)
 		return Task.FromResult(store.Get<LeaveType>(Table, id));
 	}
 
-	/// <summary>Saves the leave type; a new one (id 0) gets the next id.</summary>
 	public Task<LeaveType> SaveAsync(LeaveType leaveType, CancellationToken cancellationToken)
 	{
 		return Task.FromResult(leaveType.Id == 0
@@ -32,7 +27,6 @@ public class LeaveTypeDatabase(SqliteRecordStore store)
 			: store.Save(Table, leaveType.Id, leaveType));
 	}
 
-	/// <summary>Every leave type kept is available.</summary>
 	public Task<LeaveType[]> GetAllAvailableAsync(CancellationToken cancellationToken)
 	{
 		return Task.FromResult(store.GetAll<LeaveType>(Table));

@@ -5,7 +5,6 @@ using Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg;
 
 public interface IUris
 {
-	/// <summary>The absolute URL of the token endpoint.</summary>
 	string Token();
 }
 

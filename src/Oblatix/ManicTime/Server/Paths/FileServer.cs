@@ -3,9 +3,6 @@ namespace Oblatix.ManicTime.Server.Paths;
 using Microsoft.Extensions.FileProviders;
 using Oblatix.ManicTime.Shared.AppSettings;
 
-/// <summary>
-/// Serves the static files of the folder that the settings name ("webRootDir"; by default "wwwroot" beside the settings file), where it exists.
-/// </summary>
 public static class FileServer
 {
 	public static string RootDir { get; private set; }

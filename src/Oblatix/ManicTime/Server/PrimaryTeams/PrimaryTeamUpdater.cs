@@ -5,9 +5,6 @@ using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.PrimaryTeams
 {
-	/// <summary>
-	/// Takes the primary team from each user whose primary team can no longer be theirs.
-	/// </summary>
 	public class PrimaryTeamUpdater(IUserDatabase userDatabase, TeamDatabase teamDatabase)
 	{
 		public async Task UpdateAsync(CancellationToken cancellationToken)

@@ -6,9 +6,6 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Security;
 using Oblatix.ManicTime.Shared.Users;
 
-/// <summary>
-/// The token of the request's signed-in user, with the rights of their server roles.
-/// </summary>
 public class AuthorizationTokenAccessor(
 	IHttpContextAccessor httpContextAccessor,
 	IGlobalAppSettingsSnapshot appSettingsSnapshot,

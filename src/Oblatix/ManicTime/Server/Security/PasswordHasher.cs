@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Server.Security;
 
 using Microsoft.AspNetCore.Identity;
 
-/// <summary>
-/// Password hashes of ASP.NET Core Identity.
-/// </summary>
 public class PasswordHasher
 {
 	private readonly PasswordHasher<object> _hasher = new();

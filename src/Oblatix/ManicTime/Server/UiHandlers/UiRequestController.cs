@@ -1,14 +1,11 @@
-namespace Oblatix.ManicTime.Server.UiHandlers;
-
 using System.Reflection;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Ui;
 
-/// <summary>
-/// The UI's requests: a [UiRequest] record by its name with its JSON body, answered with its handler's result.
-/// </summary>
+namespace Oblatix.ManicTime.Server.UiHandlers;
+
 [Route("ui-api/request")]
 public class UiRequestController(Mediator mediator) : Controller
 {

@@ -33,9 +33,6 @@ namespace Oblatix.ManicTime.Server.Users
         }
 
 
-        /// <summary>
-        /// Removes what refers to the user: roles, teams, custom work times and timelines.
-        /// </summary>
         private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
         {
             await _serverRoleDatabase.DeleteAllUserServerRolesAsync(new[] { user.UserId }, cancellationToken).ConfigureAwait(false);

@@ -215,9 +215,6 @@ public partial class UserService : IUserService
         }
     }
 
-    /// <summary>
-    /// The first user added by hand, not imported from another authentication source, if any.
-    /// </summary>
     private async Task<IUserSource> GetFirstManualUserSourceAsync(CancellationToken cancellationToken)
     {
         return (await _userDatabase.GetAllUsersAsync(cancellationToken)).OrderBy(u => u.Id).FirstOrDefault(u => !u.IsImported);

@@ -5,9 +5,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Oblatix.ManicTime.Shared;
 
-/// <summary>
-/// Answers the exceptions that carry a meaning for the caller with their status and message.
-/// </summary>
 public class ExceptionStatusFilter : IExceptionFilter
 {
 	public void OnException(ExceptionContext context)

@@ -5,10 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
-/// <summary>
-/// The server's settings, kept in one JSON file. Snapshots read them, updaters write them back and notify subscribers.
-/// The tenant scope is the global scope.
-/// </summary>
 public class GlobalAppSettings
 {
 	private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });

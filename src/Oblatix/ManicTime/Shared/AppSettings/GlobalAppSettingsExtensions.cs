@@ -48,7 +48,6 @@ public static class GlobalAppSettingsExtensions
 	}
 }
 
-/// <summary>A user's own work time; what it holds besides the user is kept as it is.</summary>
 public record CustomWorkTimeSettings(int UserId)
 {
 	[Newtonsoft.Json.JsonExtensionData]

@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.AsyncHelpers;
 
 using System.Reactive.Disposables;
 
-/// <summary>
-/// A lock per key: one holder of a key at a time, any number of keys at once.
-/// </summary>
 public class AsyncLockWithKey(bool ignoreCase)
 {
 	private readonly Dictionary<string, (SemaphoreSlim Lock, int Users)> _locks = new(ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);

@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-/// <summary>
-/// Writes the server's console messages through the chosen <see cref="IConsoleWriterOutput"/>.
-/// </summary>
 public static class ConsoleWriter
 {
 	public static IConsoleWriterOutput Output { get; set; } = new PlainTextConsoleWriterOutput();

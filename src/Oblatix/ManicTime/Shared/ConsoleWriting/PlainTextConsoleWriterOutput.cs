@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.ConsoleWriting;
 
-/// <summary>
-/// Sends text to console as it is
-/// </summary>
 public class PlainTextConsoleWriterOutput : IConsoleWriterOutput
 {
 	public void Write(ConsoleWriterEntryType entryType, string entry, ConsoleLineEnding lineEnding)

@@ -16,22 +16,13 @@ public record DocumentMetadata(DocumentType Type, string Key, DateTime UpdatedUt
 
 public record Document(DocumentMetadata Metadata, string Content);
 
-/// <summary>
-/// Documents of the server's services, each kept under its type and key.
-/// </summary>
 public class DocumentDatabase(SqliteRecordStore store)
 {
-	private const string Table = "Documents";
+	public const string Table = "Documents";
 
 	public IAsyncEnumerable<DocumentMetadata> GetMetadataAsync(DocumentType type, DocumentQuery query, CancellationToken cancellationToken)
 	{
 		return GetAll(type).Select(a => a.Metadata).ToAsyncEnumerable();
-	}
-
-	public Task SaveAsync(DocumentType type, string key, string content, CancellationToken cancellationToken)
-	{
-		store.Save(Table, $"{type}/{key}", new Document(new DocumentMetadata(type, key, DateTime.UtcNow), content));
-		return Task.CompletedTask;
 	}
 
 	public Task DeleteAllAsync(DocumentType type, CancellationToken cancellationToken)

@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.Logging;
 
 using System.Globalization;
 
-/// <summary>
-/// The application's own log entries, written into the log file of <see cref="Writer"/>.
-/// </summary>
 public static class ApplicationLog
 {
 	public static FileLoggerWriter Writer { get; set; }

@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.Logging;
 
 using System.Globalization;
 
-/// <summary>
-/// Writes the server's log file in the logs dir; also the logger provider of the web host.
-/// </summary>
 public class FileLoggerWriter : ILoggerProvider
 {
 	private readonly object _syncRoot = new();

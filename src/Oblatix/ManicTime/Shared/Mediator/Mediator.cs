@@ -2,7 +2,6 @@ namespace Oblatix.ManicTime.Shared.Mediator;
 
 using Autofac;
 
-/// <summary>A request that its <see cref="IRequestHandler{TRequest,TResponse}"/> answers with a <typeparamref name="TResponse"/>.</summary>
 public interface IRequest<TResponse>
 {
 }
@@ -12,15 +11,11 @@ public interface IRequestHandler<in TRequest, TResponse> where TRequest : IReque
 	Task<TResponse> Handle(TRequest request, CancellationToken cancellationToken);
 }
 
-/// <summary>The answer of a request that answers nothing.</summary>
 public readonly record struct Unit
 {
 	public static readonly Unit Value = new();
 }
 
-/// <summary>
-/// Sends requests to their handlers, registered in the container.
-/// </summary>
 public class Mediator(ILifetimeScope lifetimeScope)
 {
 	public async Task<object> SendAsync(object request, CancellationToken cancellationToken)

@@ -4,9 +4,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
-/// <summary>
-/// Measures how often named tasks run and how long they take; <see cref="ProfilerController.Stop"/> logs the totals.
-/// </summary>
 public static class Profiler
 {
 	internal static readonly ConcurrentDictionary<string, (int Count, TimeSpan Time)> Totals = new();

@@ -4,9 +4,6 @@ using Oblatix.ManicTime.Shared.Logging;
 
 public static class ProfilerController
 {
-	/// <summary>
-	/// Logs the application's running time and the profiled tasks, longest first.
-	/// </summary>
 	public static void Stop(Func<TimeSpan> getAppTime)
 	{
 		ApplicationLog.WriteInfo("Application time: {0}", getAppTime());

@@ -3,10 +3,6 @@ namespace Oblatix.ManicTime.Shared.Scheduling;
 using System.Reactive.Disposables;
 using Oblatix.ManicTime.Shared.Logging;
 
-/// <summary>
-/// Runs a pass on a timer, once per schedule (a new schedule replaces a waiting one); passes never overlap,
-/// and while a pause is held no pass runs.
-/// </summary>
 public abstract class PassScheduler
 {
 	private readonly SemaphoreSlim _passLock = new(1, 1);
@@ -28,7 +24,6 @@ public abstract class PassScheduler
 		return Disposable.Create(() => _passLock.Release());
 	}
 
-	/// <summary>Drops the waiting schedule and waits for a running pass to end.</summary>
 	public async Task StopAsync()
 	{
 		lock (_timerLock)

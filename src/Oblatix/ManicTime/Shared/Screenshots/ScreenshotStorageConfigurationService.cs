@@ -4,10 +4,6 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Screenshots.Settings;
 using Oblatix.ManicTime.Shared.StartupServices;
 
-/// <summary>
-/// Prepares the screenshot storage of the provider that the screenshots settings name, else of <see cref="DefaultProviderName"/>:
-/// "LocalDisk" keeps screenshots in a folder.
-/// </summary>
 public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings) : IStartupService
 {
 	public static string DefaultProviderName { get; set; }
@@ -22,7 +18,7 @@ public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings
 			throw new NotSupportedException($"Screenshot storage provider {providerName} is not supported.");
 		}
 
-		Directory.CreateDirectory(screenshotsSettings.Dir ?? Path.Combine(settings.DataDir(), "Screenshots"));
+		Directory.CreateDirectory(Path.GetFullPath(screenshotsSettings.Dir ?? Path.Combine(settings.DataDir(), "Screenshots"), settings.Directory));
 		return Task.FromResult(StartupServiceStartResult.Success);
 	}
 

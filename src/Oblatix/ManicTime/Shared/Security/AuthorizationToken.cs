@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.Security;
 
-/// <summary>
-/// What the signed-in user may do: an administrator every operation, others none of these.
-/// </summary>
 public class AuthorizationToken(bool isAdministrator)
 {
 	public bool IsAuthorized(Operation operation)

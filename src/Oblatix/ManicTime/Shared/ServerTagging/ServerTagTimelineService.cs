@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.ServerTagging;
 
 using Oblatix.ManicTime.Shared.Timelines;
 
-/// <summary>
-/// Finds the timeline that holds a user's tags on the server.
-/// </summary>
 public class ServerTagTimelineService(ITimelineService timelineService)
 {
 	public const string SchemaName = "ManicTime/ServerTags";

@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.StartupServices;
 
-/// <summary>
-/// A service that starts with the server and stops with it.
-/// </summary>
 public interface IStartupService
 {
 	Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken);

@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.StartupServices;
 
 using Oblatix.ManicTime.Shared.Logging;
 
-/// <summary>
-/// Starts each registered <see cref="IStartupService"/> when the host starts and stops them when the server stops.
-/// </summary>
 public class StartupServiceController(IEnumerable<IStartupService> services)
 {
 	private readonly List<IStartupService> _started = new();

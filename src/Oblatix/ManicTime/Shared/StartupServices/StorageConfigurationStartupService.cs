@@ -3,9 +3,6 @@ namespace Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Storage;
 
-/// <summary>
-/// Opens the database of the storage provider that the settings name ("storage.provider"), else of <see cref="DefaultProviderName"/>.
-/// </summary>
 public class StorageConfigurationStartupService(GlobalAppSettings appSettings, SqliteRecordStore store) : IStartupService
 {
 	public static string DefaultProviderName { get; set; }

@@ -4,9 +4,6 @@ using System.Collections.Concurrent;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 
-/// <summary>
-/// The server's SQLite database file: a table per record kind, each record kept as JSON under its key.
-/// </summary>
 public class SqliteRecordStore
 {
 	private readonly object _writeLock = new();
@@ -37,9 +34,6 @@ public class SqliteRecordStore
 		return record;
 	}
 
-	/// <summary>
-	/// Saves a new record under the next free whole-number key, which <paramref name="create"/> receives as its id.
-	/// </summary>
 	public T Insert<T>(string table, Func<int, T> create)
 	{
 		lock (_writeLock)

@@ -3,9 +3,6 @@ namespace Oblatix.ManicTime.Shared.Teams;
 using System.Reactive.Subjects;
 using Oblatix.ManicTime.Shared.Storage;
 
-/// <summary>
-/// Teams with their members; publishes <see cref="TeamSaved"/> on <see cref="Saved"/> when team relations change.
-/// </summary>
 public class TeamDatabase(SqliteRecordStore store)
 {
 	public const string Table = "Teams";

@@ -6,7 +6,6 @@ using Oblatix.ManicTime.Shared.Storage;
 using Oblatix.ManicTime.Shared.Tagging;
 using Oblatix.ManicTime.Shared.Users;
 
-/// <summary>A timeline that a tracker client uploaded, with the owner's id and username.</summary>
 public record Timeline(string TimelineKey, string SchemaName, int OwnerId, string OwnerName)
 {
 	public string Owner => OwnerId.ToString();
@@ -20,16 +19,11 @@ public interface ITimelineService
 
 	Task DeleteTimelineAsync(string timelineKey, string reason, int? deletedByUserId, CancellationToken cancellationToken);
 
-	/// <summary>Drops the user's timelines from the cache, so that they are read from the database again.</summary>
 	void InvalidateCache(int userId);
 
-	/// <summary>Writes the user's current username into their timelines.</summary>
 	Task UpdateUserInfoAsync(int userId, CancellationToken cancellationToken);
 }
 
-/// <summary>
-/// The timelines in the database, with those read by key kept in a cache.
-/// </summary>
 public class TimelineService(SqliteRecordStore store, IUserDatabase userDatabase) : ITimelineService
 {
 	public const string Table = "Timelines";

@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.Users;
 
-/// <summary>
-/// A user as an authentication source knows them, from which the server finds or creates its <see cref="ServerUser"/>.
-/// </summary>
 public interface IUserSource
 {
 	string UserType { get; }
@@ -22,9 +19,6 @@ public interface IUserSource
 
 public record UserDetails(string Name, string Email);
 
-/// <summary>
-/// A ManicTime user, known by username; the secrets, password and token here are in clear.
-/// </summary>
 public record ManicTimeUser : IUserSource
 {
 	public string UserType => "ManicTime";
@@ -55,7 +49,6 @@ public static class UserTypeAndKey
 	public static string Format(string userType, string userKey) => $"{userType}/{userKey}";
 }
 
-/// <summary>What a user is created from on demand.</summary>
 public class UserTemplate
 {
 	public string DisplayName { get; init; }

@@ -1,9 +1,6 @@
 namespace Oblatix.ManicTime.Shared.Users;
 
-/// <summary>
-/// A user of the server. ManicTime users have <see cref="UserType"/> "ManicTime" and the lower-case username as <see cref="UserKey"/>;
-/// <see cref="LockSecret"/>, <see cref="Token"/> and the reset and cookie secrets are kept encrypted with KeyCipher, <see cref="Password"/> as a hash.
-/// </summary>
+// LockSecret, Token, CookieSecret and PasswordResetSecret are kept encrypted with KeyCipher, Password as a hash.
 public record ServerUser : IUserSource
 {
 	public int UserId { get; init; }
@@ -23,7 +20,6 @@ public record ServerUser : IUserSource
 	public bool Archived { get; init; }
 	public bool Deleted { get; init; }
 
-	/// <summary>The server's website user: the first user, whose roles and teams later users take.</summary>
 	public bool IsDefault { get; init; }
 
 	public int Id => UserId;

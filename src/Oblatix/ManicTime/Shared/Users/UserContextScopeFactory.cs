@@ -4,7 +4,6 @@ using Autofac;
 
 public interface IUserContextScopeFactory
 {
-	/// <summary>A lifetime scope of the container for the work on one user's data, tagged with the user's id.</summary>
 	ILifetimeScope Create(int userId);
 }
 

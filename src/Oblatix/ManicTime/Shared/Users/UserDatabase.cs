@@ -73,7 +73,6 @@ public class UserDatabase(SqliteRecordStore store, GlobalAppSettings appSettings
 	public Task UpdateUserSidAsync(int userId, string sid, CancellationToken cancellationToken) =>
 		UpdateAsync(userId, a => a with { UserKey = sid }, cancellationToken);
 
-	/// <summary>Locks the user with no secret to unlock them, or unlocks them.</summary>
 	public Task SetUserLockedAsync(int userId, bool locked, CancellationToken cancellationToken) =>
 		UpdateAsync(userId, a => a with { LockSecret = locked ? "" : null }, cancellationToken);
 

@@ -1,8 +1,5 @@
 namespace Oblatix.ManicTime.Shared.Users;
 
-/// <summary>
-/// Which users <see cref="IUserDatabase.GetAsync"/> answers: <see cref="All"/> holds archived users and leaves out deleted ones.
-/// </summary>
 public record UserDatabaseQuery
 {
 	public static readonly UserDatabaseQuery All = new();

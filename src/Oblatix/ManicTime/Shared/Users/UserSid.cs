@@ -3,7 +3,6 @@ namespace Oblatix.ManicTime.Shared.Users;
 using System.Runtime.Versioning;
 using System.Security.Principal;
 
-/// <summary>A Windows account name (<see cref="Value"/>) and the SID it has (<see cref="Type"/>; null when Windows does not know it).</summary>
 public record UserSid(string Value, string Type)
 {
 	[SupportedOSPlatform("windows")]

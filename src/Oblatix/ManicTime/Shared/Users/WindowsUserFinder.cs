@@ -5,18 +5,13 @@ using System.Runtime.Versioning;
 
 public interface IWindowsUserFinder
 {
-	/// <summary>The Windows user of a "DOMAIN\name" username, as a server user of type "Windows" keyed by SID; null when not found.</summary>
 	ServerUser Find(string username);
 
-	/// <summary>The domain and account of a "DOMAIN\name" logon name, with the context to look the account up in.</summary>
 	WindowsUserName GetUserNameFromContext(string logonName);
 }
 
 public record WindowsUserName(string DomainName, string AccountName, PrincipalContext PrincipalContext);
 
-/// <summary>
-/// Finds Windows users through the machine's or domain's accounts (Windows only).
-/// </summary>
 [SupportedOSPlatform("windows")]
 public class WindowsUserFinder : IWindowsUserFinder
 {

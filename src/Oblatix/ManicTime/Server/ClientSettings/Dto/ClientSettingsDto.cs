@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Server.ClientSettings.Dto;
 
 using Oblatix.ManicTime.Shared.AppSettings;
 
-/// <summary>
-/// The settings that the server gives the tracker clients, kept under "clientSettings" in the settings.
-/// </summary>
 public class ClientSettingsDto
 {
 	public LicensingDto Licensing { get; set; } = new();

@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Server.Host.WindowsService;
 
 using Oblatix.ManicTime.Shared.AppSettings;
 
-/// <summary>
-/// What the server needs to run as a Windows service.
-/// </summary>
 public static class WindowsServiceHelper
 {
 	public static string ServiceName { get; private set; } = "ManicTimeServer";

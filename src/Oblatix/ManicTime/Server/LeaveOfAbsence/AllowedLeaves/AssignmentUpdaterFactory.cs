@@ -3,10 +3,6 @@ namespace Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Users;
 
-/// <summary>
-/// The leave settings that can be assigned to teams ("leaves.assignments.&lt;setting&gt;": "enabled", and "teams", the ids of the
-/// teams that have their own); the rest of the users follow the global setting.
-/// </summary>
 public class AssignmentUpdaterFactory(GlobalAppSettings appSettings, IUserDatabase userDatabase)
 {
 	public AssignmentSettingUpdater CreateDefaultAssignmentSettingUpdater() => new("default", appSettings, userDatabase);
@@ -27,7 +23,6 @@ public class AssignmentSettingUpdater(string setting, GlobalAppSettings appSetti
 		return Task.FromResult(appSettings.GetSnapshot().Get<bool>($"leaves.assignments.{setting}.enabled"));
 	}
 
-	/// <summary>Whether the user, with <paramref name="primaryTeamId"/> as primary team, would follow another assignment of the setting.</summary>
 	public async Task<bool> IsUserAssignedToAnotherTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken)
 	{
 		var assignedTeams = appSettings.GetSnapshot().Get<int[]>($"leaves.assignments.{setting}.teams") ?? [];

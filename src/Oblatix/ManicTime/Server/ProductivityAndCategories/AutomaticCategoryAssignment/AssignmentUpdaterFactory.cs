@@ -1,46 +1,44 @@
-namespace Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
-
 using Oblatix.ManicTime.Shared.DocumentDb;
 
-/// <summary>
-/// Changes the stored category assignments (documents of the automatic category assignment service), one updater at a time.
-/// </summary>
-public class AssignmentUpdaterFactory(DocumentDatabase documentDatabase)
+namespace Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment
 {
-	private readonly SemaphoreSlim _updaterLock = new(1, 1);
-
-	public async Task<AssignmentUpdater> CreateAsync(CancellationToken cancellationToken)
+	public class AssignmentUpdaterFactory(DocumentDatabase documentDatabase)
 	{
-		await _updaterLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-		return new AssignmentUpdater(documentDatabase, _updaterLock);
-	}
-}
+		private readonly SemaphoreSlim _updaterLock = new(1, 1);
 
-public sealed class AssignmentUpdater(DocumentDatabase documentDatabase, SemaphoreSlim updaterLock) : IDisposable
-{
-	private bool _deleteAll;
-	private bool _disposed;
-
-	public void DeleteAll()
-	{
-		_deleteAll = true;
-	}
-
-	public async Task CommitAsync(CancellationToken cancellationToken)
-	{
-		if (_deleteAll)
+		public async Task<AssignmentUpdater> CreateAsync(CancellationToken cancellationToken)
 		{
-			await documentDatabase.DeleteAllAsync(DocumentType.AutomaticCategoryAssignmentService, cancellationToken).ConfigureAwait(false);
-			_deleteAll = false;
+			await _updaterLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+			return new AssignmentUpdater(documentDatabase, _updaterLock);
 		}
 	}
 
-	public void Dispose()
+	public sealed class AssignmentUpdater(DocumentDatabase documentDatabase, SemaphoreSlim updaterLock) : IDisposable
 	{
-		if (!_disposed)
+		private bool _deleteAll;
+		private bool _disposed;
+
+		public void DeleteAll()
 		{
-			_disposed = true;
-			updaterLock.Release();
+			_deleteAll = true;
+		}
+
+		public async Task CommitAsync(CancellationToken cancellationToken)
+		{
+			if (_deleteAll)
+			{
+				await documentDatabase.DeleteAllAsync(DocumentType.AutomaticCategoryAssignmentService, cancellationToken).ConfigureAwait(false);
+				_deleteAll = false;
+			}
+		}
+
+		public void Dispose()
+		{
+			if (!_disposed)
+			{
+				_disposed = true;
+				updaterLock.Release();
+			}
 		}
 	}
 }

@@ -9,9 +9,6 @@ public static class WellKnownServerRoles
 
 public record UserServerRole(int UserId, string RoleId);
 
-/// <summary>
-/// The server roles of each user, kept as the list of role ids under the user's id.
-/// </summary>
 public class ServerRoleDatabase(SqliteRecordStore store)
 {
 	private const string Table = "ServerRoles";

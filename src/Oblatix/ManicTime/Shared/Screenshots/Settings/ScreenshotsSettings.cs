@@ -2,9 +2,6 @@ namespace Oblatix.ManicTime.Shared.Screenshots.Settings;
 
 using Oblatix.ManicTime.Shared.AppSettings;
 
-/// <summary>
-/// The "screenshots" part of the settings. <see cref="Dir"/> null: the default folder; <see cref="StorageProvider"/> null: the default provider.
-/// </summary>
 public record ScreenshotsSettings(bool Enabled, string Dir, string StorageProvider, int? KeepDays, bool KeepDaysEnabled);
 
 public static class ScreenshotsSettingsExtensions
