@@ -68,7 +68,10 @@ internal partial class XmlFileKeyRepository : IXmlRepository
         catch (Exception e)
         {
             _logger.LogError(e, "Cound not open {File}", file);
-            File.Delete(file);
+            if (e is not IOException and not UnauthorizedAccessException)
+            {
+                File.Delete(file);
+            }
             return null;
         }
     }

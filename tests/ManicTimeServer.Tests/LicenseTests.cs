@@ -70,6 +70,7 @@ public class LicenseTests(LicenseTests.Server server) : IClassFixture<LicenseTes
 		}
 
 		await server.AddUserAsync("Invited", administrator: false, lockSecret: "secret");
+		await server.AddUserAsync("Plain", administrator: false);
 
 		var deployment = JObject.Parse(await server.Client.GetStringAsync("ui-api/setup"));
 		Assert.Equal("client", (string)deployment.SelectToken("server.username"));
@@ -87,6 +88,9 @@ public class LicenseTests(LicenseTests.Server server) : IClassFixture<LicenseTes
 		var file = JObject.Parse(await download.Content.ReadAsStringAsync());
 		Assert.Equal((server.Url, "forbid"), ((string)file.SelectToken("server.url"), (string)file["_override"]));
 		Assert.Equal(["url", "username", "password"], ((JObject)file["server"]!).Properties().Select(p => p.Name));
+		var plain = server.ClientFor("Plain");
+		Assert.Equal([HttpStatusCode.Forbidden, HttpStatusCode.Forbidden],
+			[(await plain.GetAsync("ui-api/setup/checkUser?clientUsername=admin")).StatusCode, (await plain.PostAsync("ui-api/setup", null)).StatusCode]);
 	}
 
 	[Fact]

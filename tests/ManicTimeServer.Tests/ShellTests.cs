@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Autofac;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
@@ -91,6 +92,10 @@ public class ShellTests
 		{
 			dir = server.Dir;
 			protectedValue = server.Resolve<IDataProtectionProvider>().CreateProtector("test").Protect("secret");
+			using (File.Open(Assert.Single(Directory.GetFiles(Path.Combine(dir, "Data", "AuthenticationData"))), FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				Assert.Empty(server.Container.Resolve<XmlFileKeyRepository>().GetAllElements());
+			}
 		}
 
 		var keysDir = Path.Combine(dir, "Data", "AuthenticationData");

@@ -105,7 +105,7 @@ public class UiRequestTests(UiRequestTests.Server server) : IClassFixture<UiRequ
 
 		Assert.Equal(
 			[HttpStatusCode.BadRequest, HttpStatusCode.BadRequest, HttpStatusCode.NotFound, HttpStatusCode.BadRequest, HttpStatusCode.BadRequest,
-				HttpStatusCode.OK, HttpStatusCode.Forbidden, HttpStatusCode.NotFound, HttpStatusCode.Unauthorized],
+				HttpStatusCode.OK, HttpStatusCode.Forbidden, HttpStatusCode.Forbidden, HttpStatusCode.NotFound, HttpStatusCode.Unauthorized],
 			[
 				(await SendAsync("EditLeaveTypeRequest", new { typeName = "", color = "#fff" })).StatusCode,
 				(await SendAsync("EditLeaveTypeRequest", new { typeName = "Name", color = "" })).StatusCode,
@@ -113,6 +113,7 @@ public class UiRequestTests(UiRequestTests.Server server) : IClassFixture<UiRequ
 				(await SendAsync("EditLeaveTypeRequest", new { id = special.Id, typeName = "Name", color = "#fff" })).StatusCode,
 				(await SendAsync("DeleteLeaveTypeRequest", new { id = special.Id })).StatusCode,
 				(await SendAsync("DeleteLeaveTypeRequest", new { id = 999 })).StatusCode,
+				(await SendAsync("EditLeaveTypeRequest", new { typeName = "Name", color = "#fff" }, "Plain")).StatusCode,
 				(await SendAsync("DeleteLeaveTypeRequest", new { id = 999 }, "Plain")).StatusCode,
 				(await SendAsync("NoSuchRequest", new { })).StatusCode,
 				unauthenticated.StatusCode

@@ -11,7 +11,7 @@ namespace Oblatix.ManicTime.Server.Users {
                 throw new ArgumentException("UnlockUser arguments are missing.");
             }
 
-            ServerUser[] serverUsers = await this._userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType!, manicTimeUser.UserKey!), CancellationToken.None).ConfigureAwait(false);
+            ServerUser[] serverUsers = await this._userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType!, manicTimeUser.UserKey!), cancellationToken).ConfigureAwait(false);
             ServerUser? serverUser = serverUsers.SingleOrDefault();
             if (serverUser?.LockSecret == null || KeyCipher.DecryptText(serverUser.LockSecret) != manicTimeUser.LockSecret) {
                 return null;

@@ -93,7 +93,7 @@ public partial class UserService : IUserService
     {
         foreach (var removedUser in await _userDatabase.GetAllDeletedAsync(cancellationToken))
         {
-            _userContextScopeFactory.Create(removedUser.Id);
+            using var _ = _userContextScopeFactory.Create(removedUser.Id);
 
             await _serverRoleDatabase.DeleteAllUserServerRolesAsync(new[] { removedUser.Id }, cancellationToken);
             await _teamDatabase.DeleteAllUserTeamsAsyncNoNotify(new[] { removedUser.Id });

@@ -6,6 +6,7 @@ public enum Operation
 	DatabaseMerge,
 	EditLicence,
 	LeaveTypesDelete,
+	LeaveTypesEdit,
 	ManageScreenshots,
 	ModifyTimeline,
 	OtherPersonsLeavesEditAsAdmin

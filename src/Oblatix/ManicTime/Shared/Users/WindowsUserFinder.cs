@@ -18,6 +18,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 	public ServerUser Find(string username)
 	{
 		var name = GetUserNameFromContext(username);
+		using var context = name?.PrincipalContext;
 		using var principal = name == null ? null : UserPrincipal.FindByIdentity(name.PrincipalContext, name.AccountName);
 		return principal == null
 			? null

@@ -52,6 +52,8 @@ public class SetupController : Controller
     public async Task<object> CheckUser(string clientUsername, string clientPassword, bool updateClientPassword,
         CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigureClients);
+
         try
         {
             if (string.IsNullOrEmpty(clientUsername))
@@ -103,6 +105,7 @@ public class SetupController : Controller
     [Authorize, HttpPost, Route("")]
     public object Post(CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigureClients);
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
 

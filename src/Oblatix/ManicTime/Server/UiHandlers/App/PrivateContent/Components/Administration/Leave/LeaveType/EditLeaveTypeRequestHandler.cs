@@ -2,20 +2,26 @@ using System.ComponentModel.DataAnnotations;
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Mediator;
+using Oblatix.ManicTime.Shared.Security;
 
 namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave.LeaveType;
 
 public class EditLeaveTypeRequestHandler : IRequestHandler<EditLeaveTypeRequest, Unit>
 {
 	private readonly LeaveTypeDatabase _leaveTypeDatabase;
+	private readonly IAuthorizationTokenAccessor _authorizationTokenAccessor;
 
-	public EditLeaveTypeRequestHandler(LeaveTypeDatabase leaveTypeDatabase)
+	public EditLeaveTypeRequestHandler(LeaveTypeDatabase leaveTypeDatabase, IAuthorizationTokenAccessor authorizationTokenAccessor)
 	{
 		_leaveTypeDatabase = leaveTypeDatabase;
+		_authorizationTokenAccessor = authorizationTokenAccessor;
 	}
 
 	public async Task<Unit> Handle(EditLeaveTypeRequest request, CancellationToken cancellationToken)
 	{
+		_authorizationTokenAccessor.Token
+			.AssertAuthorized(Operation.LeaveTypesEdit);
+
 		if (string.IsNullOrEmpty(request.TypeName))
 		{
 			throw new ValidationException("Name cannot be empty");
