@@ -17,9 +17,9 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var _ = Profiler.Task();
 
-            foreach (var user in (await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true }, cancellationToken).ConfigAwait()).Where(a => a.Deleted))
+            foreach (var user in (await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true }, cancellationToken).ConfigureAwait(false)).Where(a => a.Deleted))
             {
-                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigAwait();
+                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
             }
         }
 
@@ -27,9 +27,9 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var _ = Profiler.Task();
 
-            foreach (var user in (await _userDatabase.GetAsync(UserDatabaseQuery.All, cancellationToken).ConfigAwait()).Where(a => (a.PasswordResetSecret != null) && (!a.PasswordResetDate.HasValue || _timeProvider.GetUtcDateTimeNow(DateTimeKind.Utc).Subtract(a.PasswordResetDate.Value).TotalDays > 1d)))
+            foreach (var user in (await _userDatabase.GetAsync(UserDatabaseQuery.All, cancellationToken).ConfigureAwait(false)).Where(a => (a.PasswordResetSecret != null) && (!a.PasswordResetDate.HasValue || _timeProvider.GetUtcDateTimeNow(DateTimeKind.Utc).Subtract(a.PasswordResetDate.Value).TotalDays > 1d)))
             {
-                await _userDatabase.SaveAsync(user.RemoveResetPassword(), cancellationToken).ConfigAwait();
+                await _userDatabase.SaveAsync(user.RemoveResetPassword(), cancellationToken).ConfigureAwait(false);
             }
         }
     }
