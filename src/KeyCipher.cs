@@ -8,14 +8,12 @@ internal static class KeyCipher
 
 	internal static void SetKey(byte[] key)
 	{
-		byte[] keyArrayCopyInMemory = key;
-		getKeyFunc = () => keyArrayCopyInMemory;
+		getKeyFunc = () => key;
 	}
 
 	internal static void SetIv(byte[] iv)
 	{
-		byte[] ivArrayCopyInMemory = iv;
-		getIVFunc = () => ivArrayCopyInMemory;
+		getIVFunc = () => iv;
 	}
 
 	internal static string EncryptText(string encodedText)

@@ -7,15 +7,13 @@ internal static class KeyMaterialLoader
 
 	internal static void InitializeKey()
 	{
-		var keyText = KeyText;
-		KeyCipher.SetKey(keyText.Select(c => (byte)c).ToArray());
+		KeyCipher.SetKey(KeyText.Select(c => (byte)c).ToArray());
 		XmlCipher.SetKey(Convert.FromBase64String(XmlKeyBase64));
 	}
 
 	internal static void InitializeIv()
 	{
-		var ivText = IvText;
-		KeyCipher.SetIv(ivText.Select(c => (byte)c).ToArray());
+		KeyCipher.SetIv(IvText.Select(c => (byte)c).ToArray());
 		XmlCipher.SetIv(Convert.FromBase64String(XmlIvBase64));
 	}
 }

@@ -25,12 +25,10 @@ internal partial class XmlFileKeyRepository : IXmlRepository
             return Array.Empty<XElement>();
         }
 
-        var all = directoryInfo
+        return directoryInfo
             .EnumerateFileSystemInfos(ResourceFilePattern, SearchOption.TopDirectoryOnly)
             .Select(OpenXmlFile)
-            .Where(x => x != null).Cast<XElement>().ToArray();
-
-        return all;
+            .Where(x => x != null).ToArray();
     }
 
     public void StoreElement(XElement element, string name)
@@ -47,9 +45,7 @@ internal partial class XmlFileKeyRepository : IXmlRepository
 
         var directoryInfo = GetStorageDirectoryInfo();
 
-        string fullFilePath;
-
-        fullFilePath = Path.Combine(directoryInfo.FullName, name + ResourceFileSufix);
+        var fullFilePath = Path.Combine(directoryInfo.FullName, name + ResourceFileSufix);
 
         _logger.LogInformation("Storing key " + name + " into " + fullFilePath);
 

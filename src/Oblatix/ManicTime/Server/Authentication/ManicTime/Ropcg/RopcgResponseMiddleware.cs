@@ -37,7 +37,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
                     resource.Links = new[]
                     {
                         V3Link.Create("manictime/token", uris.Token())
-                    }.ToArray();
+                    };
 
                     var outputFormatter = options.Value.OutputFormatters.OfType<NewtonsoftJsonOutputFormatter>().First();
                     var writeContext = new OutputFormatterWriteContext(
