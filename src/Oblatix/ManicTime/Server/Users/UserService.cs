@@ -375,7 +375,7 @@ public partial class UserService : IUserService
             var leaveTypes = await _leaveTypeDatabase.GetAllAvailableAsync(cancellationToken);
             foreach (var leaveType in leaveTypes)
             {
-                var leaveBalances1 = leaveBalances.FirstOrDefault(lb => lb.LeaveType.Id == leaveType.Id);
+                var leaveBalance = leaveBalances.FirstOrDefault(lb => lb.LeaveType.Id == leaveType.Id);
 
                 if (leaveType.IsAccruedVacation)
                 {
@@ -388,7 +388,7 @@ public partial class UserService : IUserService
                     if (annualLeaveDiff == 0)
                         continue;
 
-                    var leaveDaysToAccumulate = leaveType.DefaultLeaveAccumulationRate - leaveBalances1?.AccumulatedLeaveDays;
+                    var leaveDaysToAccumulate = leaveType.DefaultLeaveAccumulationRate - leaveBalance?.AccumulatedLeaveDays;
                     if (leaveDaysToAccumulate != null)
                     {
                         leaveDaysToAccumulate = Math.Max(leaveDaysToAccumulate.Value, 0);

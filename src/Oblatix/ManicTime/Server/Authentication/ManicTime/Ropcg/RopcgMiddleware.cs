@@ -37,7 +37,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
             {
                 await WriteResponseAsync(
                     context,
-                    400,
+                    StatusCodes.Status400BadRequest,
                     new RopcgResponse
                     {
                         Error = RopcgContants.Errors.InvalidRequest
@@ -51,7 +51,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
             {
                 await WriteResponseAsync(
                     context,
-                    400,
+                    StatusCodes.Status400BadRequest,
                     new RopcgResponse
                     {
                         Error = RopcgContants.Errors.UnsupportedGrantType
@@ -68,7 +68,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
             {
                 await WriteResponseAsync(
                     context,
-                    400,
+                    StatusCodes.Status400BadRequest,
                     new RopcgResponse
                     {
                         Error = RopcgContants.Errors.InvalidRequest
@@ -83,7 +83,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
             {
                 await WriteResponseAsync(
                     context,
-                    400,
+                    StatusCodes.Status400BadRequest,
                     new RopcgResponse
                     {
                         Error = RopcgContants.Errors.InvalidGrant
@@ -95,7 +95,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
 
             await WriteResponseAsync(
                 context,
-                200,
+                StatusCodes.Status200OK,
                 new RopcgResponse
                 {
                     Token = res.Item2

@@ -31,7 +31,7 @@ namespace Oblatix.ManicTime.Server.Authentication.ManicTime.Ropcg
 
             if (context.Response.Headers[Microsoft.Net.Http.Headers.HeaderNames.WWWAuthenticate] == RopcgContants.TokenTypes.Bearer)
             {
-                if (context.Response?.StatusCode == 401 && !context.Response.HasStarted)
+                if (context.Response?.StatusCode == StatusCodes.Status401Unauthorized && !context.Response.HasStarted)
                 {
                     V3HomeResource resource = new V3HomeResource();
                     resource.Links = new[]
